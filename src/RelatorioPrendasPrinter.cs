@@ -1,3 +1,4 @@
+using System.IO;
 using System.Drawing;
 using PrinoZo.Models;
 using PdfSharp.Drawing;

@@ -1,3 +1,4 @@
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
@@ -21,6 +22,21 @@ public static class PdfExportHelper
         return dialog.ShowDialog() == true
             ? dialog.FileName
             : null;
+    }
+
+    /// <summary>
+    /// Prints the document without dialogs to the PDF file, through the printer it names ("Microsoft
+    /// Print to PDF"); a missing printer throws InvalidOperationException.
+    /// </summary>
+    public static void Exportar(PrintDocument documento, string caminhoArquivo)
+    {
+        if (!documento.PrinterSettings.IsValid)
+            throw new InvalidOperationException($"A impressora \"{documento.PrinterSettings.PrinterName}\" não está instalada.");
+
+        documento.PrinterSettings.PrintToFile = true;
+        documento.PrinterSettings.PrintFileName = caminhoArquivo;
+        documento.PrintController = new StandardPrintController();
+        documento.Print();
     }
 
     private static string SanitizarNomeArquivo(string nome)

@@ -47,7 +47,7 @@ public static class ValorExtenso
     /// <summary>
     /// Builds the words from the largest group down; each step reduces the number to its remainder.
     /// </summary>
-    private static string NumeroPorExtenso(int numero)
+    internal static string NumeroPorExtenso(int numero)
     {
         if (numero == 0)
             return "zero";
