@@ -11,5 +11,7 @@ namespace PrinoZo.Migrations.AppDb
 {
     public partial class InitialAppDb : Migration
     {
+        // SKELETON: to be completed (issue 4).
+        protected override void Up(MigrationBuilder migrationBuilder) { }
     }
 }

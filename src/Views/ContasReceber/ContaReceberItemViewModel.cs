@@ -22,7 +22,7 @@ public class ContaReceberItemViewModel : ViewModelBase
         }
     }
 
-    public Pessoa? Pessoa =>
+    public Models.Pessoa? Pessoa =>
         Conta.Pessoa;
 
     public FestaLeilao? FestaLeilao =>

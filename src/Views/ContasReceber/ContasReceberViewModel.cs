@@ -227,7 +227,7 @@ public class ContasReceberViewModel : ViewModelBase
         IFestaPrendaSeparadaRepository festaPrendaSeparadaRepository,
         INavigationService navigationService,
         IDbContextFactory<AppDbContext> dbContextFactory,
-        Festa? festa = null,
+        Models.Festa? festa = null,
         Guid? festaCaixaId = null,
         IPrintQueue? printQueue = null
         )

@@ -2,7 +2,6 @@ using PrinoZo.Data.Repositories.Interfaces;
 using PrinoZo.Helpers;
 using PrinoZo.Models;
 using PrinoZo.Services.Navigation;
-using PrinoZo.Services.Relatorios;
 using PrinoZo.Views.Festa.Lista;
 using PrinoZo.Views.Pessoa.Lista;
 using System.Windows;

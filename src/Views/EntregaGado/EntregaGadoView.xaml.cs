@@ -1,4 +1,3 @@
-using PrinoZo.Services.Relatorios;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -10,7 +10,6 @@ using PrinoZo.Models;
 using PrinoZo.Relatorios;
 using PrinoZo.Services.Navigation;
 using PrinoZo.Views.Festa.Lista;
-using PrinoZo.Views.LancarValores;
 using Serilog;
 
 namespace PrinoZo.Views.EntregaGado;
@@ -85,7 +84,7 @@ public class EntregaGadoViewModel : ViewModelBase
             // the current festa is kept.
             var result = await _navigationService.AbrirDialogAsync<Models.Festa>(() =>
                 new FestaListaView(
-                    new FestaListaViewModel( _festaRepository , _festaPrendaSeparadaRepository, _prendaRepository, _navigationService), selecao: true));
+                    new FestaListaViewModel( _festaRepository , _festaPrendaSeparadaRepository, _prendaRepository, _navigationService), IsSelecao: true));
 
             if (result == null)
                 return;

@@ -1,5 +1,4 @@
 using PrinoZo.Data;
-using PrinoZo.Data.Conventions;
 using PrinoZo.Data.Repositories.Interfaces;
 using PrinoZo.Helpers;
 using PrinoZo.Models;

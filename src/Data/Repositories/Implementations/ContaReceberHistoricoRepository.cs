@@ -34,6 +34,43 @@ namespace PrinoZo.Data.Repositories.Implementations
                 .FirstOrDefaultAsync(e => e.Id == id);
         }
 
+        /// <summary>
+        /// One page of the payments not reversed, newest first, with the receivable's person,
+        /// festival and prize; the second value is the page count.
+        /// </summary>
+        public async Task<(IEnumerable<ContaReceberHistorico> Itens, int TotalPaginas)> ListarTodosAsync(
+            int pagina = 1,
+            int tamanhoPagina = 50,
+            Func<IQueryable<ContaReceberHistorico>, IQueryable<ContaReceberHistorico>>? filtro = null)
+        {
+            using var context = await DbContextFactory.CreateDbContextAsync();
+
+            var query = context.Set<ContaReceberHistorico>().Where(h => h.DeletedAt == null);
+            if (filtro != null)
+                query = filtro(query);
+
+            var totalPaginas = (int)Math.Ceiling(await query.CountAsync() / (double)tamanhoPagina);
+
+            var itens = await query
+                .OrderByDescending(h => h.CreatedAt)
+                .Skip(Math.Max(0, (pagina - 1) * tamanhoPagina))
+                .Take(tamanhoPagina)
+                .Include(h => h.ContaReceber)
+                    .ThenInclude(c => c.Pessoa)
+                .Include(h => h.ContaReceber)
+                    .ThenInclude(c => c.FestaLeilao)
+                        .ThenInclude(l => l.Festa)
+                .Include(h => h.ContaReceber)
+                    .ThenInclude(c => c.FestaLeilao)
+                        .ThenInclude(l => l.Prenda)
+                            .ThenInclude(p => p.Prenda)
+                .AsNoTracking()
+                .AsSplitQuery()
+                .ToListAsync();
+
+            return (itens, totalPaginas);
+        }
+
         public async Task<IReadOnlyList<ResumoPagamentoCaixa>> ObterResumoPorCaixaAsync(Guid festaCaixaId)
         {
             using var context = await DbContextFactory.CreateDbContextAsync();

@@ -119,8 +119,8 @@ namespace PrinoZo.Data.Repositories.Implementations
                 {
                     ValorPago = g.Sum(h => (decimal?)h.Valor) ?? 0,
                     PessoasDistintas = g
-                        .Where(h => h.Conta.Pessoa != null && h.Conta.Pessoa.Nome != null && h.Conta.Pessoa.Nome != "")
-                        .Select(h => h.Conta.Pessoa!.Nome)
+                        .Where(h => h.ContaReceber.Pessoa != null && h.ContaReceber.Pessoa.Nome != null && h.ContaReceber.Pessoa.Nome != "")
+                        .Select(h => h.ContaReceber.Pessoa!.Nome)
                         .Distinct()
                         .Count()
                 })
@@ -130,9 +130,7 @@ namespace PrinoZo.Data.Repositories.Implementations
             // cast makes an empty set sum to 0 instead of throwing.
             return new ContaReceberResumo(
                 await consulta.CountAsync(cancellationToken),
-                await consulta.SumAsync(c => (decimal?)c.Valor, cancellationToken) ?? 0,
-                agregados?.ValorPago ?? 0,
-                agregados?.PessoasDistintas ?? 0);
+                await consulta.SumAsync(c => (decimal?)c.Valor, cancellationToken) ?? 0);
         }
 
         public async Task<IReadOnlyList<ContaReceberOpcao>> ListarOpcoesPendentesAsync(

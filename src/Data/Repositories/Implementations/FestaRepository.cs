@@ -1,6 +1,5 @@
 using PrinoZo.Data.Repositories.Interfaces;
 using PrinoZo.Models;
-using MaterialDesignThemes.Wpf;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using PrinoZo.Connections;
 using PrinoZo.Data.Repositories.Interfaces;
 using PrinoZo.Models;
 using Microsoft.EntityFrameworkCore;

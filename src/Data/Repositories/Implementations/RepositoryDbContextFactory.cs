@@ -1,4 +1,3 @@
-using PrinoZo.Connections;
 using Microsoft.EntityFrameworkCore;
 
 namespace PrinoZo.Data.Repositories.Implementations;

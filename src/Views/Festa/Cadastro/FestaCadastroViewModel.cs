@@ -3,6 +3,7 @@ using PrinoZo.Helpers;
 using PrinoZo.Views.Festa.Lista;
 using Microsoft.Win32;
 using System.Globalization;
+using System.IO;
 using System.Windows.Input;
 
 namespace PrinoZo.Views.Festa.Cadastro

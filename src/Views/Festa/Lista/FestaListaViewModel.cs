@@ -2,7 +2,6 @@ using PrinoZo.Data.Repositories.Interfaces;
 using PrinoZo.Helpers;
 using PrinoZo.Models;
 using PrinoZo.Services.Navigation;
-using PrinoZo.Services.Relatorios;
 using PrinoZo.Views.Festa.Cadastro;
 using PrinoZo.Views.Festa.PrendasSeparadas;
 using Microsoft.EntityFrameworkCore;

@@ -38,7 +38,7 @@ namespace PrinoZo.Views.Festa.PrendasSeparadas
         /// Only the Id and Nome of this item are used when saving; NomePrenda is the text shown for
         /// it.
         /// </summary>
-        public Prenda PrendaSelecionada;
+        public Models.Prenda PrendaSelecionada;
 
         private string _nomePrenda = "";
         public string NomePrenda
@@ -113,7 +113,7 @@ namespace PrinoZo.Views.Festa.PrendasSeparadas
             {
                 // Opens the catalog in selection mode, limited to Principal items; a null result
                 // means the dialog was cancelled and the current choice is kept.
-                Prenda? EntityResult = await _navigationService.AbrirDialogAsync<Prenda>(() => new PrendaListaView(new PrendaListaViewModel(_prendaRepository, _navigationService), true, TipoPrenda.Principal));
+                Models.Prenda? EntityResult = await _navigationService.AbrirDialogAsync<Models.Prenda>(() => new PrendaListaView(new PrendaListaViewModel(_prendaRepository, _navigationService), true, TipoPrenda.Principal));
                 if (EntityResult == null)
                     return;
 
@@ -222,8 +222,8 @@ namespace PrinoZo.Views.Festa.PrendasSeparadas
 
                 var (items, total) = await _festaPrendaSeparadaRepository.ListarTodosAsync(
                     PaginaAtual,
-                    pageSize: 50,
-                    filter: query =>
+                    tamanhoPagina: 50,
+                    filtro: query =>
                     {
                         if (_festa != null)
                             query = query.Where(p => p.FestaId == _festa.Id);

@@ -90,8 +90,8 @@ public class PessoaEnderecosViewModel : ViewModelBase
                 return query.OrderBy(p => p.Nome);
             });
 
-            var lista = response.itens; // DESCONSTRUINDO O OBJETO DE RETORNO (Item1 e Item2)
-            var total = response.total;
+            var lista = response.Items; // DESCONSTRUINDO O OBJETO DE RETORNO (Item1 e Item2)
+            var total = response.TotalPaginas;
             TotalPaginas = total;
 
             if (PaginaAtual > TotalPaginas)

@@ -140,8 +140,8 @@ public class PessoaListaViewModel : ViewModelBase
                 return query.OrderBy(p => p.Nome);
             });
 
-            var lista = response.itens; // DESCONSTRUINDO O OBJETO DE RETORNO (Item1 e Item2)
-            var total = response.total;
+            var lista = response.Items; // DESCONSTRUINDO O OBJETO DE RETORNO (Item1 e Item2)
+            var total = response.TotalCount;
             TotalPaginas = total;
 
             // If the total shrinks, for example after a delete empties the last page, the current

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using PrinoZo.Data.Repositories.Interfaces;
 using PrinoZo.Helpers;
 using PrinoZo.Models;
-using PrinoZo.Validators.Rules;
 using Serilog;
 
 namespace PrinoZo.Views.Prenda.Cadastro

@@ -160,7 +160,7 @@ namespace PrinoZo.Views.Prenda.Lista
                 if (usuario == null || (prenda != null && !usuario.IsAdmin && !(usuario.Id == prenda.CreatedBy)))
                     return;
 
-                var novo = await _navigationService.AbrirDialogAsync(() =>
+                var novo = await _navigationService.AbrirDialogAsync<Models.Prenda>(() =>
                 {
                     var viewModel = new PrendaCadastroViewModel(_prendaRepository, prenda);
                     return new PrendaCadastroView(viewModel);
@@ -205,7 +205,7 @@ namespace PrinoZo.Views.Prenda.Lista
                     }
 
                     if (TipoPrenda.HasValue)
-                        query = query.Where(p => p.Tipo == (int)TipoPrenda.Value);
+                        query = query.Where(p => p.Tipo == TipoPrenda.Value);
 
                     return query.OrderBy(p => p.Nome);
                 });

@@ -33,7 +33,7 @@ public partial class HomePageView : Page
     private void ListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
         if (sender is ListView listView
-            && listView.SelectedItem is Festa festa
+            && listView.SelectedItem is Models.Festa festa
             && DataContext is HomePageViewModel viewModel)
         {
             viewModel.AbrirLeilaoCommand.Execute(festa);

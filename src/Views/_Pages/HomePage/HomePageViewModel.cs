@@ -41,7 +41,7 @@ public class HomePageViewModel : ViewModelBase
     public int PaginaAtual { get; set; } = 1;
     public int TotalPaginas { get; set; } = 1;
 
-    public ObservableCollection<Festa> Resultados { get; set; } = new();
+    public ObservableCollection<Models.Festa> Resultados { get; set; } = new();
 
     public HomePageViewModel(INavigationService navigationService, IFestaRepository festaRepository, IFestaPrendaSeparadaRepository festaPrendaSeparadaRepository, IFestaLeilaoRepository festaLeilaoRepository, IFestaCaixaRepository festaCaixaRepository, IPessoaRepository pessoaRepository, IPessoaTelefoneRepository pessoaTelefoneRepository, IPessoaEnderecoRepository pessoaEnderecoRepository, IContaReceberRepository contaReceberRepository, IContaReceberHistoricoRepository contaReceberHistoricoRepository, IPrendaRepository prendaRepository, IUsuarioLogadoRepository usuarioLogadoRepository, IDbContextFactory<AppDbContext> dbContextFactory)
     {
@@ -60,13 +60,13 @@ public class HomePageViewModel : ViewModelBase
         _festaPrendaSeparadaRepository = festaPrendaSeparadaRepository;
 
         BuscarCommand = new AsyncRelayCommand(Buscar);
-        AbrirLeilaoCommand = new RelayCommand(p => AbrirLeilao(p as Festa));
+        AbrirLeilaoCommand = new RelayCommand(p => AbrirLeilao(p as Models.Festa));
     }
 
     /// <summary>
     /// A null or non-Festa parameter does nothing; failures are logged, not rethrown.
     /// </summary>
-    private void AbrirLeilao(Festa? festa)
+    private void AbrirLeilao(Models.Festa? festa)
     {
         try
         {

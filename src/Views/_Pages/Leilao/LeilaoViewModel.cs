@@ -53,9 +53,9 @@ namespace PrinoZo.Views._Pages.Leilao
         private string _nomeArrematador = string.Empty;
         private string _nomeDoacaoPessoa = string.Empty;
         private string _nomeDoadoPor = string.Empty;
-        public Pessoa? Arrematador { get; set; }
-        public Pessoa? DoacaoPessoa { get; set; }
-        public Pessoa? DoadoPor { get; set; }
+        public Models.Pessoa? Arrematador { get; set; }
+        public Models.Pessoa? DoacaoPessoa { get; set; }
+        public Models.Pessoa? DoadoPor { get; set; }
         public string NomeArrematador
         {
             get => _nomeArrematador;
@@ -590,16 +590,16 @@ namespace PrinoZo.Views._Pages.Leilao
         {
             try
             {
-                var resultado = await _navigationService.AbrirDialogAsync<Pessoa>(() =>
+                var resultado = await _navigationService.AbrirDialogAsync<Models.Pessoa>(() =>
                 {
                     var viewModel = new PessoaListaViewModel(_pessoaRepository, _pessoaTelefoneRepository, _pessoaEnderecoRepository, _navigationService);
                     return new PessoaListaView(viewModel, true);
                 });
 
-                if (resultado is Pessoa pessoaSelecionada)
+                if (resultado is Models.Pessoa pessoaSelecionada)
                 {
-                    Arrematador = (Pessoa)resultado;
-                    NomeArrematador = ((Pessoa)resultado).Nome;
+                    Arrematador = (Models.Pessoa)resultado;
+                    NomeArrematador = ((Models.Pessoa)resultado).Nome;
                     OnPropertyChanged(nameof(NomeArrematador));
                     OnPropertyChanged(nameof(Arrematador));
 
@@ -622,16 +622,16 @@ namespace PrinoZo.Views._Pages.Leilao
         {
             try
             {
-                var resultado = await _navigationService.AbrirDialogAsync<Pessoa>(() =>
+                var resultado = await _navigationService.AbrirDialogAsync<Models.Pessoa>(() =>
                 {
                     var viewModel = new PessoaListaViewModel(_pessoaRepository, _pessoaTelefoneRepository, _pessoaEnderecoRepository, _navigationService);
                     return new PessoaListaView(viewModel, true);
                 });
 
-                if (resultado is Pessoa pessoaSelecionada)
+                if (resultado is Models.Pessoa pessoaSelecionada)
                 {
-                    DoacaoPessoa = (Pessoa)resultado;
-                    NomeDoacaoPessoa = ((Pessoa)resultado).Nome;
+                    DoacaoPessoa = (Models.Pessoa)resultado;
+                    NomeDoacaoPessoa = ((Models.Pessoa)resultado).Nome;
                     OnPropertyChanged(nameof(NomeDoacaoPessoa));
                     OnPropertyChanged(nameof(DoacaoPessoa));
                 }
@@ -652,16 +652,16 @@ namespace PrinoZo.Views._Pages.Leilao
         {
             try
             {
-                var resultado = await _navigationService.AbrirDialogAsync<Pessoa>(() =>
+                var resultado = await _navigationService.AbrirDialogAsync<Models.Pessoa>(() =>
                 {
                     var viewModel = new PessoaListaViewModel(_pessoaRepository, _pessoaTelefoneRepository, _pessoaEnderecoRepository, _navigationService);
                     return new PessoaListaView(viewModel, true);
                 });
 
-                if (resultado is Pessoa pessoaSelecionada)
+                if (resultado is Models.Pessoa pessoaSelecionada)
                 {
-                    DoadoPor = (Pessoa)resultado;
-                    NomeDoadoPor = ((Pessoa)resultado).Nome;
+                    DoadoPor = (Models.Pessoa)resultado;
+                    NomeDoadoPor = ((Models.Pessoa)resultado).Nome;
                     OnPropertyChanged(nameof(NomeDoadoPor));
                     OnPropertyChanged(nameof(DoadoPor));
                 }
@@ -702,7 +702,7 @@ namespace PrinoZo.Views._Pages.Leilao
             }
         }
 
-        private async Task BuscaContasReceber(Pessoa pessoa)
+        private async Task BuscaContasReceber(Models.Pessoa pessoa)
         {
             try
             {
@@ -716,7 +716,7 @@ namespace PrinoZo.Views._Pages.Leilao
                 TotalContasReceber = 0;
                 OnPropertyChanged(nameof(TotalContasReceber));
 
-                var (contas, _) = await _contaReceberRepository.ListarTodosAsync(1, 50, q => q.Where(c => c.PessoaId == pessoa.Id && c.Quitada == false));
+                var (contas, _) = await _contaReceberRepository.ListarTodosAsync(1, 50, q => q.Where(c => c.PessoaId == pessoa.Id && c.DataPgto == null && c.DeletedAt == null));
 
                 MostraInformacoes = true;
                 OnPropertyChanged(nameof(MostraInformacoes));
