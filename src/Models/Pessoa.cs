@@ -14,35 +14,24 @@ namespace PrinoZo.Models
         public Guid Id { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public required string Nome { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public string? Apelido { get; set; }
 
         /// <summary>
         /// Explicit column name keeps the mapping fixed if the property is renamed.
         /// </summary>
-        [Column("CPF_CNPJ", TypeName = "TEXT")]
+        [Column("CPF_CNPJ")]
         public string? CPF_CNPJ { get; set; }
 
-        // Guid -> TEXT
         [Required]
-        [Column(TypeName = "TEXT")]
         public Guid CreatedBy { get; set; }
 
-        /// <summary>
-        /// Dates are stored as TEXT, so ordering and comparison depend on the text format being
-        /// consistent.
-        /// </summary>
         [Required]
-        [Column(TypeName = "TEXT")]
         public DateTime CreatedAt { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public DateTime? UpdatedAt { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public DateTime? DeletedAt { get; set; }
         /// <summary>
         /// Navigation collections are not initialised here; they stay null until loaded or

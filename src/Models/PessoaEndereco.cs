@@ -10,39 +10,30 @@ namespace PrinoZo.Models
     public class PessoaEndereco
     {
         [Key]
-        [Column(TypeName = "TEXT")]
         public Guid Id { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public Guid PessoaId { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public string? Nome { get; set; }
 
         /// <summary>
         /// Required in C# by the required keyword but lacks [Required], so the schema may still
         /// allow null.
         /// </summary>
-        [Column(TypeName = "TEXT")]
         public required string Endereco { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public required string Cidade { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public Guid CreatedBy { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public DateTime CreatedAt { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public DateTime? UpdatedAt { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public DateTime? DeletedAt { get; set; }
 
         /// <summary>

@@ -10,32 +10,26 @@ namespace PrinoZo.Models
     public class PessoaTelefone
     {
         [Key]
-        [Column(TypeName = "TEXT")]
         public Guid Id { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public Guid PessoaId { get; set; }
 
-        [Column("Telefone_Descricao", TypeName = "TEXT")]
+        [Column("Telefone_Descricao")]
         public string? Descricao { get; set; }
 
         [Required]
-        [Column("Telefone_Numero", TypeName = "TEXT")]
+        [Column("Telefone_Numero")]
         public required string Telefone { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public Guid CreatedBy { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public DateTime CreatedAt { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public DateTime? UpdatedAt { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public DateTime? DeletedAt { get; set; }
 
         /// <summary>

@@ -11,47 +11,38 @@ namespace PrinoZo.Models
     public class Terminal
     {
         [Key]
-        [Column(TypeName = "TEXT")]
         public Guid Id { get; set; }
 
         [Required]
-        [Column("Nome", TypeName = "TEXT")]
+        [Column("Nome")]
         public required string Nome { get; set; }
 
-        /// <summary>
-        /// A bool in a TEXT column relies on the provider conversion for reads and writes.
-        /// </summary>
         [Required]
-        [Column("Admin", TypeName = "TEXT")]
+        [Column("Admin")]
         public required bool IsAdmin { get; set; }
 
         [Required]
-        [Column("Usuario", TypeName = "TEXT")]
+        [Column("Usuario")]
         public required string Login { get; set; }
 
         [Required]
-        [Column("Senha", TypeName = "TEXT")]
+        [Column("Senha")]
         public required string Senha { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public required string TokenAutenticacao { get; set; }
 
         /// <summary>
         /// Salt sits beside Senha because the two are used together when checking a password.
         /// </summary>
         [Required]
-        [Column(TypeName = "TEXT")]
         public required string Salt { get; set; }
 
         [Required]
-        [Column(TypeName = "TEXT")]
         public DateTime CreatedAt { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public DateTime? UpdatedAt { get; set; }
 
-        [Column(TypeName = "TEXT")]
         public DateTime? DeletedAt { get; set; }
     }
 }
