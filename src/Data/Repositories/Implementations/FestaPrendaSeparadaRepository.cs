@@ -26,7 +26,7 @@ namespace PrinoZo.Data.Repositories.Implementations
         {
             await using var context = await DbContextFactory.CreateDbContextAsync();
 
-            IQueryable<FestaPrendaSeparada> query = context.Set<FestaPrendaSeparada>().AsQueryable();
+            IQueryable<FestaPrendaSeparada> query = context.Set<FestaPrendaSeparada>().Include(e => e.Prenda).Where(e => e.DeletedAt == null);
 
             if (filtro != null)
                 query = filtro(query);

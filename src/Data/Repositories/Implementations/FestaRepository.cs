@@ -25,7 +25,7 @@ namespace PrinoZo.Data.Repositories.Implementations
         {
             await using var context = await DbContextFactory.CreateDbContextAsync();
 
-            IQueryable<Festa> query = context.Set<Festa>().AsQueryable();
+            IQueryable<Festa> query = context.Set<Festa>().Where(e => e.DeletedAt == null);
 
             // Aplica o filtro adicional, se houver
             if (filtro != null)

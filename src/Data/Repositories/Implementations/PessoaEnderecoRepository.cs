@@ -25,7 +25,7 @@ namespace PrinoZo.Data.Repositories.Implementations
         {
             await using var context = await DbContextFactory.CreateDbContextAsync();
 
-            IQueryable<PessoaEndereco> query = context.Set<PessoaEndereco>().AsQueryable();
+            IQueryable<PessoaEndereco> query = context.Set<PessoaEndereco>().Where(e => e.DeletedAt == null);
 
             if (filtro != null)
                 query = filtro(query);

@@ -25,7 +25,7 @@ public class PessoaRepository : RepositoryDbContextFactory, IPessoaRepository
         var context = await DbContextFactory.CreateDbContextAsync();
         try
         {
-            var query = context.Set<Pessoa>().AsNoTracking();
+            var query = context.Set<Pessoa>().AsNoTracking().Where(e => e.DeletedAt == null);
             if (filtro != null)
                 query = filtro(query);
 

@@ -19,7 +19,7 @@ public class PessoaTelefoneRepository : RepositoryDbContextFactory, IPessoaTelef
         var context = await DbContextFactory.CreateDbContextAsync();
         try
         {
-            var query = context.Set<PessoaTelefone>().AsNoTracking();
+            var query = context.Set<PessoaTelefone>().AsNoTracking().Where(e => e.DeletedAt == null);
             if (filtro != null)
                 query = filtro(query);
 

@@ -19,7 +19,7 @@ public class PrendaRepository : RepositoryDbContextFactory, IPrendaRepository
         var context = await DbContextFactory.CreateDbContextAsync();
         try
         {
-            var query = context.Set<Prenda>().AsNoTracking();
+            var query = context.Set<Prenda>().AsNoTracking().Where(e => e.DeletedAt == null);
             if (filtro != null)
                 query = filtro(query);
 
