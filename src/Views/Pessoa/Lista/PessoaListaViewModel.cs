@@ -142,7 +142,7 @@ public class PessoaListaViewModel : ViewModelBase
 
             var lista = response.Items; // DESCONSTRUINDO O OBJETO DE RETORNO (Item1 e Item2)
             var total = response.TotalCount;
-            TotalPaginas = total;
+            TotalPaginas = Math.Max(1, (int)Math.Ceiling(total / 50.0));
 
             // If the total shrinks, for example after a delete empties the last page, the current
             // page is pulled back to the new last page; the rows already loaded still come from

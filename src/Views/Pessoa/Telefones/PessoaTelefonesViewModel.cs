@@ -100,7 +100,7 @@ namespace PrinoZo.Views.Pessoa.Telefones
                 Resultados.Clear();
 
 
-                // The second value is used as the page count, not as the current page.
+                // The second value is the row count; the page count is worked out from it below.
                 var (itens, paginaAtual) = await _pessoaTelefoneRepository.ListarTodosAsync(PaginaAtual, 50,
                     query =>
                     {
@@ -113,7 +113,7 @@ namespace PrinoZo.Views.Pessoa.Telefones
 
 
 
-                TotalPaginas = paginaAtual;
+                TotalPaginas = Math.Max(1, (int)Math.Ceiling(paginaAtual / 50.0));
                 // Keeps the current page in range when rows were removed, for example after
                 // deleting the last phone on the last page.
                 if (PaginaAtual > TotalPaginas)
