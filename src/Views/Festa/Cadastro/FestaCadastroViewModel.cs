@@ -41,11 +41,15 @@ namespace PrinoZo.Views.Festa.Cadastro
         }
 
         /// <summary>
-        /// Local and Cidade do not notify. Cidade is registered with SalvarCommand below, but
-        /// changes to it raise no event here to trigger that re-check.
+        /// Local does not notify. Cidade notifies, so SalvarCommand re-checks PodeSalvar.
         /// </summary>
         public string Local { get; set; } = "";
-        public string Cidade { get; set; } = "";
+        private string _cidade = "";
+        public string Cidade
+        {
+            get => _cidade;
+            set { if (_cidade != value) { _cidade = value; OnPropertyChanged(nameof(Cidade)); } }
+        }
 
         public string DataInicio
         {
