@@ -82,6 +82,19 @@ namespace PrinoZo.Views.Prenda.Lista
             }
         }
 
+        /// <summary>
+        /// "Novo": in selection mode the prize just saved is returned as the choice.
+        /// </summary>
+        private async void Novo_Click(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is PrendaListaViewModel viewModel && await viewModel.AbrirCadastro() is Models.Prenda prenda && _isSelecaoPrenda)
+            {
+                Resultado = prenda;
+                DialogResult = true;
+                Close();
+            }
+        }
+
         private void PessoasListView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             var listView = (System.Windows.Controls.ListView)sender;
@@ -150,7 +163,7 @@ namespace PrinoZo.Views.Prenda.Lista
             ExcluirCommand = new AsyncRelayCommand(Excluir);
         }
 
-        public async Task AbrirCadastro(Models.Prenda? prenda = null)
+        public async Task<Models.Prenda?> AbrirCadastro(Models.Prenda? prenda = null)
         {
             try
             {
@@ -158,7 +171,7 @@ namespace PrinoZo.Views.Prenda.Lista
                 // Anyone logged in may create an item, but only an admin or the item's creator may
                 // edit one.
                 if (usuario == null || (prenda != null && !usuario.IsAdmin && !(usuario.Id == prenda.CreatedBy)))
-                    return;
+                    return null;
 
                 var novo = await _navigationService.AbrirDialogAsync<Models.Prenda>(() =>
                 {
@@ -167,7 +180,7 @@ namespace PrinoZo.Views.Prenda.Lista
                 });
 
                 // A null result means the edit dialog closed without saving.
-                if (novo == null) return;
+                if (novo == null) return null;
 
                 // The saved item is shown alone on a single page, and the name filter is set to
                 // its name so the next search finds it again.
@@ -180,10 +193,12 @@ namespace PrinoZo.Views.Prenda.Lista
                 TotalPaginas = 1;
                 OnPropertyChanged(nameof(PaginaAtual));
                 OnPropertyChanged(nameof(TotalPaginas));
+                return novo;
             }
             catch (Exception ex)
             {
                 Log.Error(ex, "AbrirCadastroCommand: PrendaListaViewModel");
+                return null;
             }
         }
 
@@ -210,7 +225,7 @@ namespace PrinoZo.Views.Prenda.Lista
                     return query.OrderBy(p => p.Nome);
                 });
 
-                TotalPaginas = totalPaginas;
+                TotalPaginas = Math.Max(1, (int)Math.Ceiling(totalPaginas / 50.0));
                 // Moves the page back when deleting or filtering leaves fewer pages than before.
                 if (PaginaAtual > TotalPaginas) PaginaAtual = TotalPaginas;
 
