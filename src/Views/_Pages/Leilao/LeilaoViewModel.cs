@@ -517,6 +517,9 @@ namespace PrinoZo.Views._Pages.Leilao
                     LoteSufixo = LoteSufixo,
                     ValorArrematado = ValorArrematadoDecimal,
                     DoacaoPessoaId = DoacaoPessoa?.Id,
+                    DoadoPara = DoacaoPessoa,
+                    DoadoPorId = DoadoPor?.Id,
+                    DoadoPor = DoadoPor,
                     Descricao = Descricao,
                     Releiloada = tipoFinalizacao == TipoFinalizacao.Releiloar,
                     Data = DateTime.Now,
@@ -598,7 +601,8 @@ namespace PrinoZo.Views._Pages.Leilao
 
                 if (resultado is Models.Pessoa pessoaSelecionada)
                 {
-                    Arrematador = (Models.Pessoa)resultado;
+                    // The picker's list has no phones; the receipts print the bidder's phone.
+                    Arrematador = await _pessoaRepository.BuscarPorIdAsync(pessoaSelecionada.Id) ?? pessoaSelecionada;
                     NomeArrematador = ((Models.Pessoa)resultado).Nome;
                     OnPropertyChanged(nameof(NomeArrematador));
                     OnPropertyChanged(nameof(Arrematador));
