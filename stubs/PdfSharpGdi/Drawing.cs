@@ -116,7 +116,9 @@ namespace PdfSharp.Drawing
         public XStringAlignment Alignment { get; set; }
         public XLineAlignment LineAlignment { get; set; }
 
-        internal StringFormat ParaGdi() => new()
+        // PDFsharp neither wraps nor clips text to the rectangle (the report's 11 pt rows hold a
+        // 9 pt font about 12 pt high), so GDI is told not to either.
+        internal StringFormat ParaGdi() => new(StringFormatFlags.NoWrap | StringFormatFlags.NoClip)
         {
             Alignment = (StringAlignment)(int)Alignment,
             LineAlignment = LineAlignment == XLineAlignment.BaseLine ? StringAlignment.Far : (StringAlignment)(int)LineAlignment
