@@ -159,7 +159,7 @@ public class RelatoriosTests
         var dados = await SemearAsync(banco);
         var leiloes = new FestaLeilaoRepository(banco);
         var entregas = new EntregaGadoRepository(banco);
-        var festaEscolhida = await new FestaRepository(banco).BuscarPorIdAsync(dados.Festa.Id);
+        var festaEscolhida = (await new FestaRepository(banco).BuscarPorIdAsync(dados.Festa.Id))!;
 
         EntregaGado Nova(FestaLeilao item, string endereco) => new()
         {
