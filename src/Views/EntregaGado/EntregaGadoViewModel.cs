@@ -326,6 +326,10 @@ public class EntregaGadoViewModel : ViewModelBase
                 "Atenção",
                 MessageBoxButton.OK,
                 MessageBoxImage.Warning);
+
+            // The deliveries were saved before the report failed: reloading marks the new rows as
+            // saved, so the next save does not insert them again.
+            await CarregarEntregasAsync();
         }
         catch (Exception ex)
         {
