@@ -79,8 +79,8 @@ namespace PrinoZo.Data.Repositories.Implementations
                 .AsNoTracking()
                 .Where(h => h.DeletedAt == null && h.FestaCaixaId == festaCaixaId)
                 .GroupBy(h => h.FormaPgto)
+                .OrderBy(g => g.Key)
                 .Select(g => new ResumoPagamentoCaixa(g.Key, g.Sum(h => h.Valor)))
-                .OrderBy(x => x.FormaPagamento)
                 .ToListAsync();
         }
 

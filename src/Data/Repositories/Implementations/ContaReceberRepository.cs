@@ -76,6 +76,14 @@ namespace PrinoZo.Data.Repositories.Implementations
 
             // The Id tie-breaker makes paging stable when CreatedAt values match.
             var contas = await CriarConsultaPendentes(context, filtro)
+                .Include(e => e.Pessoa)
+                .Include(e => e.FestaLeilao)
+                    .ThenInclude(e => e.Festa)
+                .Include(e => e.FestaLeilao)
+                    .ThenInclude(e => e.Prenda)
+                    .ThenInclude(e => e.Prenda)
+                .Include(e => e.Historico.Where(h => h.DeletedAt == null))
+                .AsSplitQuery()
                 .OrderBy(e => e.CreatedAt)
                 .ThenBy(e => e.Id)
                 .Skip(Math.Max(0, (pagina - 1) * tamanhoPagina))
@@ -127,10 +135,11 @@ namespace PrinoZo.Data.Repositories.Implementations
                 .FirstOrDefaultAsync(cancellationToken);
 
             // Count and sum run as separate queries over the same pending filter; the nullable
-            // cast makes an empty set sum to 0 instead of throwing.
+            // cast makes an empty set sum to 0 instead of throwing. The amount to receive is the
+            // cards' balance: value + surcharge - discount, less what was already paid.
             return new ContaReceberResumo(
                 await consulta.CountAsync(cancellationToken),
-                await consulta.SumAsync(c => (decimal?)c.Valor, cancellationToken) ?? 0);
+                (await consulta.SumAsync(c => (decimal?)(c.Valor + c.Acrescimo - c.Desconto), cancellationToken) ?? 0) - (agregados?.ValorPago ?? 0));
         }
 
         public async Task<IReadOnlyList<ContaReceberOpcao>> ListarOpcoesPendentesAsync(
