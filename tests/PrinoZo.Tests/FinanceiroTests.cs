@@ -133,6 +133,10 @@ public class FinanceiroTests
             .Where(e => e.ContaReceber.FestaLeilao.FestaId == festa.Id)
             .Where(e => e.ContaReceber.FestaLeilao.Prenda.Diversos == false);
 
+        Assert.Equal([new OpcaoFiltro(principal.PessoaId, "Maria")], await historico.ListarPessoasComPagamentosAsync(Usuario));
+        Assert.Equal([new OpcaoFiltro(festa.Id, "Festa do Peão")], await historico.ListarFestasComPagamentosAsync(null));
+        Assert.Empty(await historico.ListarFestasComPagamentosAsync(Guid.NewGuid()));
+
         var (pagina2, paginas) = await historico.ListarTodosAsync(2, 1, filtro);
         Assert.Equal(2, paginas);
         var pagamento = Assert.Single(pagina2);
@@ -140,17 +144,19 @@ public class FinanceiroTests
         Assert.Equal(("Maria", "Festa do Peão"), (pagamento.ContaReceber.Pessoa.Nome, pagamento.ContaReceber.FestaLeilao.Festa.Nome));
 
         // As EstornarPagamento does, on a receivable that was fully paid.
+        var contas = new ContaReceberRepository(banco);
         var conta = pagamento.ContaReceber;
         conta.DataPgto = DateTime.Now;
-        await new ContaReceberRepository(banco).AtualizarAsync(conta);
+        await contas.AtualizarAsync(conta);
+        Assert.DoesNotContain(await contas.ListarPendentesComSaldoAsync(new ContaReceberFiltro(), 1, 50), c => c.Conta.Id == conta.Id);
         await historico.RemoverAsync(pagamento.Id);
         conta.DataPgto = null;
-        await new ContaReceberRepository(banco).AtualizarAsync(conta);
+        await contas.AtualizarAsync(conta);
 
-        var (restantes, total) = await historico.ListarTodosAsync(1, 50, filtro);
-        Assert.Equal(1, total);
-        Assert.DoesNotContain(restantes, h => h.Id == pagamento.Id);
-        Assert.Contains((await new ContaReceberRepository(banco).ListarPendentesComSaldoAsync(new ContaReceberFiltro(), 1, 50)), c => c.Conta.Id == principal.Id);
+        var restante = Assert.Single((await historico.ListarTodosAsync(1, 50, filtro)).Itens);
+        Assert.NotEqual(pagamento.Id, restante.Id);
+        var reaberta = Assert.Single(await contas.ListarPendentesComSaldoAsync(new ContaReceberFiltro { Diversos = false }, 1, 50));
+        Assert.Equal((conta.Id, 40m), (reaberta.Conta.Id, reaberta.Pago));
     }
 
     [Fact]

@@ -8,7 +8,7 @@ public class DialogValorViewModel : ViewModelBase
 
     public string Titulo { get; } = string.Empty;
     public int Height { get; } = 160;
-    public bool MostraObs;
+    public bool MostraObs { get; }
     public string Observacao { get; set; } = string.Empty;
     public string Valor
     {
