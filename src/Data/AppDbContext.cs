@@ -81,7 +81,9 @@ public class AppDbContext : DbContext
                 var log = new LogAlteracoes
                 {
                     Id = Guid.NewGuid(),
-                    TabelaAlterada = entry.Entity.GetType().Name,
+                    // The mapped entity's name, also for UI subclasses (PessoaTelefoneEditavel): the
+                    // sync replay resolves it to PrinoZo.Models.<name>.
+                    TabelaAlterada = entry.Metadata.ClrType.Name,
                     Acao = entry.State.ToString(),
                     RegistroId = entry.Properties.FirstOrDefault(p => p.Metadata.IsPrimaryKey())?.CurrentValue?.ToString(),
                     DadosAntes = entry.State == EntityState.Added ? null : JsonConvert.SerializeObject(entry.OriginalValues.ToObject()),
