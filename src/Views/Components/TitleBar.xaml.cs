@@ -36,15 +36,15 @@ namespace PrinoZo.Views.Components
             set => SetValue(TituloProperty, value);
         }
 
-        public string ShowMinimize
+        public bool ShowMinimize
         {
-            get => (string)GetValue(ShowMinimizeProperty);
+            get => (bool)GetValue(ShowMinimizeProperty);
             set => SetValue(ShowMinimizeProperty, value);
         }
 
-        public string ShowMaximize
+        public bool ShowMaximize
         {
-            get => (string)GetValue(ShowMaximizeProperty);
+            get => (bool)GetValue(ShowMaximizeProperty);
             set => SetValue(ShowMaximizeProperty, value);
         }
 
