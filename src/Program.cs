@@ -28,6 +28,7 @@ using PrinoZo.Views.MainWindow;
 using PrinoZo.Views.Senha;
 using PrinoZo.Views.LeiloesRealizados;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Serilog;
@@ -220,6 +221,10 @@ namespace PrinoZo
 
                     })
                     .Build();
+
+                // The sync server's address is a setting (ApiBaseUrl, as an argument or an environment
+                // variable); it must be set before ApiService is first created.
+                ApiConfig.BaseUrl = host.Services.GetRequiredService<IConfiguration>()["ApiBaseUrl"] ?? ApiConfig.BaseUrl;
 
                 // Configure global exception logging
                 AppDomain.CurrentDomain.UnhandledException += (s, e) =>

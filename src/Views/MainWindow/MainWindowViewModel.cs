@@ -240,8 +240,9 @@ namespace PrinoZo.Views.MainWindow
             finally
             {
                 // The check runs even when clearing the stored session fails, so the login dialog
-                // appears again in every case.
-                VerificaUsuarioLogadoCommand.Execute(null);
+                // appears again in every case. The periodic check logs out from a timer thread, and
+                // the login window can only be opened on the UI thread.
+                Application.Current.Dispatcher.Invoke(() => VerificaUsuarioLogadoCommand.Execute(null));
             }
         }
 
@@ -368,7 +369,8 @@ namespace PrinoZo.Views.MainWindow
             try
             {
                 using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
-                var response = await client.GetAsync("https://www.google.com", HttpCompletionOption.ResponseHeadersRead);
+                // The sync server itself is asked (ApiConfig.BaseUrl, a setting), not a fixed address.
+                var response = await client.GetAsync(ApiConfig.BaseUrl, HttpCompletionOption.ResponseHeadersRead);
                 // Only a success status from this request counts as connectivity. A timeout after
                 // 5 s or any exception counts as offline.
                 return response.IsSuccessStatusCode;
@@ -434,7 +436,7 @@ namespace PrinoZo.Views.MainWindow
                         var (logsPage, logsTotal) = await _logAlteracoesRepository.ListarTodosAsync(page, pageSize,
                             query =>
                             query
-                            .Where(e => e.DataAlteracao > newDataUpload)
+                            .Where(e => e.DataAlteracao > controle.UltimaDataUpload)
                             .OrderBy(e => e.DataAlteracao));
 
                         var logsList = logsPage.ToList();
@@ -460,12 +462,12 @@ namespace PrinoZo.Views.MainWindow
                             await Task.Delay(200, ct);
                         }
 
-                        // The cursor moves to the newest timestamp in the page just sent, and the
-                        // query always asks for page 1 filtered by "greater than cursor". With 230
-                        // pending logs this gives pages of 100, 100 and 30, and then an empty page
-                        // that ends the loop. Logs that share the exact cursor timestamp but did
-                        // not fit in the page are not selected again.
+                        // The pages after the last upload mark are read in turn (230 pending logs
+                        // give pages of 100, 100 and 30, then an empty page ends the loop), so logs
+                        // sharing a timestamp across a page boundary are all sent. The newest
+                        // timestamp sent becomes the new upload mark.
                         newDataUpload = logsList.Max(e => e.DataAlteracao);
+                        page++;
                     }
 
                     // The download is requested from the old download mark, not the newly stored

@@ -8,7 +8,7 @@ namespace PrinoZo.Data.Repositories.Implementations
     /// Change log repository; unlike the others it sets no audit stamps and deletes rows
     /// physically.
     /// </summary>
-    internal class LogAlteracoesRepository : RepositoryDbContextFactory, ILogAlteracoesRepository
+    public class LogAlteracoesRepository : RepositoryDbContextFactory, ILogAlteracoesRepository
     {
         public LogAlteracoesRepository(IDbContextFactory<AppDbContext> dbContextFactory) : base(dbContextFactory)
         {
@@ -58,8 +58,9 @@ namespace PrinoZo.Data.Repositories.Implementations
                 skip = 0;
             }
 
-            // Logs are paged in order of DataAlteracao rather than CreatedAt.
-            var items = await query.OrderBy(e => e.DataAlteracao)
+            // Logs are paged in order of DataAlteracao rather than CreatedAt; the Id breaks ties
+            // (one save's logs share a timestamp), so consecutive pages neither repeat nor skip.
+            var items = await query.OrderBy(e => e.DataAlteracao).ThenBy(e => e.Id)
                 .Skip(skip)
                 .Take(tamanhoPagina)
                 .AsNoTracking()
