@@ -54,7 +54,7 @@ public sealed class SessaoTests : IAsyncLifetime
         Assert.Null(await sessoes.BuscaUsuarioLogado());
 
         await new LoginViewModel(api, sessoes) { Login = "caixa1", Senha = "segredo" }.EntrarCommand.ExecuteAsync();
-        Assert.Equal(conta.Id, Program.Usuario.Id);
+        Assert.Equal(conta.Id, Program.Usuario?.Id);
 
         // The next start reads the session back, and the periodic check renews the token with it.
         var sessao = JsonConvert.DeserializeObject<Terminal>((await sessoes.BuscaUsuarioLogado())!.Json)!;
