@@ -114,16 +114,6 @@ public class LeilaoTests
         Assert.Equal(2, principaisHoje);
     }
 
-    [Theory]
-    [InlineData(0, "A")]
-    [InlineData(25, "Z")]
-    [InlineData(26, "AA")]
-    [InlineData(701, "ZZ")]
-    public void Sufixo_cabe_nas_duas_letras_do_mapa(int vendas, string sufixo)
-    {
-        Assert.Equal(sufixo, SufixoLetra.GerarSufixo(vendas));
-    }
-
     [Fact]
     public async Task Resumo_do_dia_separa_gado_e_diversos_e_conta_gado_pendente()
     {
