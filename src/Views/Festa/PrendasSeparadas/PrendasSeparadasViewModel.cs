@@ -247,6 +247,8 @@ namespace PrinoZo.Views.Festa.PrendasSeparadas
             {
                 EstaCarregando = false;
                 OnPropertyChanged(nameof(EstaCarregando));
+                OnPropertyChanged(nameof(PaginaAtual));
+                OnPropertyChanged(nameof(TotalPaginas));
             }
         }
 
