@@ -119,18 +119,13 @@ namespace PrinoZo.Data.Repositories.Implementations
             // ids into memory.
             var ids = consulta.Select(c => c.Id);
             // Grouping on a constant folds all matching history into one row; with no history
-            // FirstOrDefault returns null and both figures fall back to 0.
+            // FirstOrDefault returns null and the paid value falls back to 0.
             var agregados = await context.Set<ContaReceberHistorico>()
                 .Where(h => h.DeletedAt == null && ids.Contains(h.ContaReceberId))
                 .GroupBy(h => 1)
                 .Select(g => new
                 {
-                    ValorPago = g.Sum(h => (decimal?)h.Valor) ?? 0,
-                    PessoasDistintas = g
-                        .Where(h => h.ContaReceber.Pessoa != null && h.ContaReceber.Pessoa.Nome != null && h.ContaReceber.Pessoa.Nome != "")
-                        .Select(h => h.ContaReceber.Pessoa!.Nome)
-                        .Distinct()
-                        .Count()
+                    ValorPago = g.Sum(h => (decimal?)h.Valor) ?? 0
                 })
                 .FirstOrDefaultAsync(cancellationToken);
 

@@ -124,8 +124,7 @@ public class FestaLeiloesViewModel : ViewModelBase
             PrendasSeparadas.Clear();
 
             var (itens, _) = await _festaPrendaSeparadaRepository.ListarTodosAsync(1, 1000, q => q
-                .Include(e => e.Prenda)
-                .Where(e => e.FestaId == Festa.Id && !e.Leiloada && e.DeletedAt == null));
+                .Where(e => e.FestaId == Festa.Id && !e.Leiloada));
 
             foreach (var item in itens)
             {

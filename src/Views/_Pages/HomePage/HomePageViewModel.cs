@@ -105,7 +105,7 @@ public class HomePageViewModel : ViewModelBase
 
             var (festas, totalPaginas) = await _festaRepository.ListarTodosAsync(PaginaAtual, 50, query =>
             {
-                query = query.Where(e => dataHojeInicio >= e.DataInicio && dataHojeFim <= e.DataTermino && e.DeletedAt == null);
+                query = query.Where(e => dataHojeInicio >= e.DataInicio && dataHojeFim <= e.DataTermino);
 
                 // Non-admins see only festivals whose CreatedBy equals their own id.
                 if (!usuario.IsAdmin)
