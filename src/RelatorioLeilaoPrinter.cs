@@ -17,9 +17,9 @@ using StringFormat = System.Drawing.StringFormat;
 
 /// <summary>
 /// Lays out auction rows as a paginated A4 report, followed by totals of the amount won, receipts
-/// per payment method and the balance still owed.
+/// per payment method and the balance still owed. Disposing it frees its fonts and brush.
 /// </summary>
-public class RelatorioLeilaoPrinter
+public class RelatorioLeilaoPrinter : IDisposable
 {
     private readonly List<LeilaoRealizadoItem> _leiloes;
     private readonly string _impressora;
@@ -77,6 +77,17 @@ public class RelatorioLeilaoPrinter
                     _meiosPgtoTotais[pgto.FormaPgto] += pgto.Valor;
             }
         }
+    }
+
+    public void Dispose()
+    {
+        _fontCabecalho.Dispose();
+        _fontSubtitulo.Dispose();
+        _fontTitulo.Dispose();
+        _fontTexto.Dispose();
+        _fontTextoBold.Dispose();
+        _fontRodape.Dispose();
+        _zebraBrush.Dispose();
     }
 
     public void Visualizar()
@@ -157,9 +168,10 @@ public class RelatorioLeilaoPrinter
         var largura = e.MarginBounds.Width * 0.95f;
         float x = e.MarginBounds.Left;
         float y = e.MarginBounds.Top;
-        // Rows stop 60 units above the bottom margin, leaving room for the totals block and the
-        // footer.
+        // Rows stop 60 units above the bottom margin, leaving room for the footer.
         float altura = e.MarginBounds.Bottom - 60;
+        using var centro = new StringFormat { Alignment = StringAlignment.Center };
+        using var esquerda = new StringFormat { Alignment = StringAlignment.Near };
 
         // Cabeçalho
         var titulo = "RELATÓRIO DE LEILÕES";
@@ -194,9 +206,9 @@ public class RelatorioLeilaoPrinter
         g.DrawString("SEQ.", _fontTitulo, Brushes.Black, new RectangleF(sqCol, y, colWidths[1], 20));
         g.DrawString("PRENDA", _fontTitulo, Brushes.Black, new RectangleF(prendaCol, y, colWidths[2], 20));
         g.DrawString("VALOR", _fontTitulo, Brushes.Black, new RectangleF(valorCol, y, colWidths[3], 20),
-            new StringFormat { Alignment = StringAlignment.Center });
+            centro);
         g.DrawString("PGTO", _fontTitulo, Brushes.Black, new RectangleF(pgtoCol, y, colWidths[4], 20),
-            new StringFormat { Alignment = StringAlignment.Center });
+            centro);
 
         y += _fontTexto.GetHeight(g) + 6;
         g.DrawLine(Pens.Black, x, y, x + largura, y);
@@ -238,11 +250,7 @@ public class RelatorioLeilaoPrinter
             // If the row does not fit above the footer reserve, it is not drawn and the index is
             // not advanced, so the same row starts the next page.
             if (y + rowHeight > altura)
-            {
-                e.HasMorePages = true;
-                _paginaAtual++;
-                return;
-            }
+                break;
 
             // Zebra
             if (_currentIndex % 2 == 1)
@@ -253,55 +261,62 @@ public class RelatorioLeilaoPrinter
             g.DrawString(seq, _fontTexto, Brushes.Black, new RectangleF(sqCol, y, colWidths[1], rowHeight));
             g.DrawString(prenda, _fontTexto, Brushes.Black, new RectangleF(prendaCol, y, colWidths[2], rowHeight));
             g.DrawString(valorStr, _fontTexto, Brushes.Black, new RectangleF(valorCol, y, colWidths[3], rowHeight),
-                new StringFormat { Alignment = StringAlignment.Center });
+                centro);
             g.DrawString(pgtoStr, _fontTexto, Brushes.Black, new RectangleF(pgtoCol, y, colWidths[4], rowHeight),
-                new StringFormat { Alignment = StringAlignment.Center });
+                centro);
 
             y += rowHeight;
             _currentIndex++;
         }
 
-        // Totais
-        y += 10;
-        g.DrawLine(Pens.Black, x, y, x + largura, y);
-        y += 5;
-
-        g.DrawString($"TOTAL ARREMATADO: {_total:C}", _fontTextoBold, Brushes.Black,
-            new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
-            new StringFormat { Alignment = StringAlignment.Center });
-
-        // This is drawn on the same line as TOTAL ARREMATADO: one left-aligned, the other centred.
-        g.DrawString($"TOTAL LINHAS: {_leiloes.Count}", _fontTextoBold, Brushes.Black,
-            new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
-            new StringFormat { Alignment = StringAlignment.Near });
-
-        // Meios de pagamento
-        y += 20;
-
-        g.DrawString("RECEBIMENTOS", _fontTextoBold, Brushes.Black,
-            new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
-            new StringFormat { Alignment = StringAlignment.Center });
-        foreach (var par in _meiosPgtoTotais)
+        // The totals follow the last row when their block (about 170 units: rules, five payment
+        // methods and two totals) fits above the footer; else the next page carries them.
+        var rodapeY = e.MarginBounds.Bottom - _fontRodape.GetHeight(g) - 5;
+        bool totais = _currentIndex >= _leiloes.Count && y + 170 <= rodapeY;
+        if (totais)
         {
-            y += 17;
-            g.DrawString($"{par.Key}: {par.Value:C}", _fontTexto, Brushes.Black,
+            // Totais
+            y += 10;
+            g.DrawLine(Pens.Black, x, y, x + largura, y);
+            y += 5;
+
+            g.DrawString($"TOTAL ARREMATADO: {_total:C}", _fontTextoBold, Brushes.Black,
                 new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
-                new StringFormat { Alignment = StringAlignment.Center });
+                centro);
+
+            // This is drawn on the same line as TOTAL ARREMATADO: one left-aligned, the other centred.
+            g.DrawString($"TOTAL LINHAS: {_leiloes.Count}", _fontTextoBold, Brushes.Black,
+                new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
+                esquerda);
+
+            // Meios de pagamento
+            y += 20;
+
+            g.DrawString("RECEBIMENTOS", _fontTextoBold, Brushes.Black,
+                new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
+                centro);
+            foreach (var par in _meiosPgtoTotais)
+            {
+                y += 17;
+                g.DrawString($"{par.Key}: {par.Value:C}", _fontTexto, Brushes.Black,
+                    new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
+                    centro);
+            }
+
+            y += 17;
+            var totalRecebidos = _meiosPgtoTotais.Sum(p => p.Value);
+            g.DrawString($"TOTAL RECEBIMENTOS: {totalRecebidos:C}", _fontTextoBold, Brushes.Black,
+                new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
+                centro);
+
+            y += 17;
+            // Amount still owed is the net value won minus receipts. For example, 1.500,00 won and
+            // 1.200,00 received gives 300,00. It goes negative if the counted receipts exceed the net
+            // total.
+            g.DrawString($"TOTAL A RECEBER: {_total - totalRecebidos:C}", _fontTextoBold, Brushes.Black,
+                new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
+                centro);
         }
-
-        y += 17;
-        var totalRecebidos = _meiosPgtoTotais.Sum(p => p.Value);
-        g.DrawString($"TOTAL RECEBIMENTOS: {totalRecebidos:C}", _fontTextoBold, Brushes.Black,
-            new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
-            new StringFormat { Alignment = StringAlignment.Center });
-
-        y += 17;
-        // Amount still owed is the net value won minus receipts. For example, 1.500,00 won and
-        // 1.200,00 received gives 300,00. It goes negative if the counted receipts exceed the net
-        // total.
-        g.DrawString($"TOTAL A RECEBER: {_total - totalRecebidos:C}", _fontTextoBold, Brushes.Black,
-            new RectangleF(x, y, largura, _fontTexto.GetHeight(g)),
-            new StringFormat { Alignment = StringAlignment.Center });
 
         // Rodapé com mais espaço e centralização correta
         var rodape = "Sistema desenvolvido por Exemplo Sistemas  |  (00) 0000-0000  |  (00) 00000-0000";
@@ -309,15 +324,15 @@ public class RelatorioLeilaoPrinter
         var s1 = g.MeasureString(rodape, _fontRodape);
         var s2 = g.MeasureString(paginaStr, _fontRodape);
 
-        // The footer sits just above the bottom margin, inside the 40-unit bottom margin area
-        // reserved by the page settings.
-        var rodapeY = e.MarginBounds.Bottom - _fontRodape.GetHeight(g) - 5;
+        // The footer, on every page, sits just above the bottom margin, inside the 40-unit bottom
+        // margin area reserved by the page settings.
         g.DrawString(rodape, _fontRodape, Brushes.Gray, x + (largura - s1.Width) / 2, rodapeY);
         g.DrawString(paginaStr, _fontRodape, Brushes.Gray, x + largura - s2.Width, rodapeY);
 
-        // Printing stops once every row has been consumed. On earlier pages the loop returns
-        // before this point.
-        e.HasMorePages = _currentIndex < _leiloes.Count;
+        // Printing stops once the totals are drawn; the next page gets the next number.
+        e.HasMorePages = !totais;
+        if (e.HasMorePages)
+            _paginaAtual++;
     }
 
 }

@@ -68,8 +68,9 @@ public static class ValorExtenso
             int mil = numero / 1000;
             ext += mil == 1 ? "mil" : $"{NumeroPorExtenso(mil)} mil";
             numero %= 1000;
+            // A round hundred takes the conjunction too: "mil e quinhentos".
             if (numero > 0)
-                ext += numero < 100 ? " e " : ", ";
+                ext += numero < 100 || numero % 100 == 0 ? " e " : ", ";
         }
 
         if (numero >= 100)

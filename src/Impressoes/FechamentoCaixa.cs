@@ -25,7 +25,7 @@ namespace PrinoZo.Impressoes
         {
             // There is no IsValid check here, unlike the receipt, so printer problems surface from
             // Print itself.
-            PrintDocument pd = new();
+            using PrintDocument pd = new();
             pd.PrinterSettings.PrinterName = _impressora;
             pd.OriginAtMargins = false;
             pd.PrintPage += PrintPage;
@@ -34,7 +34,7 @@ namespace PrinoZo.Impressoes
 
         public void Visualizar()
         {
-            PrintDocument pd = new();
+            using PrintDocument pd = new();
             pd.PrinterSettings.PrinterName = _impressora;
             pd.OriginAtMargins = false;
             pd.PrintPage += PrintPage;

@@ -36,7 +36,7 @@ namespace PrinoZo.Impressoes
             pd.PrinterSettings.Copies = Math.Max((short)1, copias);
             // Sizes are in hundredths of an inch. The document's default page and the printer's
             // default page are set to different A4 values.
-            pd.DefaultPageSettings.PaperSize = new PaperSize("A4", 827, 1123); // Largura: 827, Altura: 1123
+            pd.DefaultPageSettings.PaperSize = new PaperSize("A4", 827, 1169); // Largura: 827, Altura: 1169
             pd.PrinterSettings.DefaultPageSettings.PaperSize = new PaperSize("A4", 840, 1188); // A4 em centésimos de polegada
 
             pd.DefaultPageSettings.Margins = new Margins(20, 20, 20, 20);

@@ -11,9 +11,10 @@ namespace PrinoZo.Relatorios
 {
     /// <summary>
     /// Builds the delivery report: one row per buyer and address, with pagination kept in fields so
-    /// that each PrintPage call resumes where the last one stopped.
+    /// that each PrintPage call resumes where the last one stopped. Disposing it frees its fonts
+    /// and brush.
     /// </summary>
-    public class RelatorioEntregaGadoPrinter
+    public class RelatorioEntregaGadoPrinter : IDisposable
     {
         private readonly string _impressora;
         private readonly List<EntregaGado> _entregas;
@@ -39,6 +40,14 @@ namespace PrinoZo.Relatorios
             _paginaAtual = 1;
         }
 
+        public void Dispose()
+        {
+            _fontCabecalho.Dispose();
+            _fontTitulo.Dispose();
+            _fontTexto.Dispose();
+            _fontRodape.Dispose();
+            _zebraBrush.Dispose();
+        }
 
         public void Visualizar()
         {
@@ -131,6 +140,7 @@ namespace PrinoZo.Relatorios
             var grupos = _entregas
                 .GroupBy(fle => new { fle.PessoaId, fle.Endereco })
                 .ToList();
+            float topoLinhas = top;
 
             while (_currentIndex < grupos.Count)
             {
@@ -144,8 +154,11 @@ namespace PrinoZo.Relatorios
                 var telefone = telefones != null && telefones.Count > 0 ? telefones.First().Telefone : "-";
 
                 var lotes = new List<string>();
-                // The lot is ordered as a string, so "10" sorts before "2".
-                foreach (var festaLeilao in grupo.OrderBy(flf => flf.FestaLeilao.Prenda.Lote))
+                // Numeric lots are ordered by number, so "2" comes before "10"; other lots follow,
+                // as text.
+                foreach (var festaLeilao in grupo
+                    .OrderBy(flf => int.TryParse(flf.FestaLeilao.Prenda.Lote, out var numero) ? numero : int.MaxValue)
+                    .ThenBy(flf => flf.FestaLeilao.Prenda.Lote))
                 {
                     var lote = festaLeilao.FestaLeilao.Prenda.Lote;
                     // Blank lots are left out of the list. A buyer whose lots are all blank still
@@ -172,15 +185,13 @@ namespace PrinoZo.Relatorios
                 float altura = new[] { altNome, altEndereco, altTelefone, altLotes }.Max() + 4;
 
                 // A row that does not fit is deferred to the next page without advancing
-                // _currentIndex. A single row taller than a whole page would never fit, and pages
-                // would keep being requested.
+                // _currentIndex; the footer below is still drawn on this page. A single row taller
+                // than a whole page is drawn cut at the footer reserve, so printing moves on.
                 if (top + altura > bottom)
                 {
-                    // Returning here skips the footer, so pages that end with a page break print
-                    // no page number or credits.
-                    e.HasMorePages = true;
-                    _paginaAtual++;
-                    return;
+                    if (top > topoLinhas)
+                        break;
+                    altura = bottom - top;
                 }
 
                 // Zebra
@@ -221,8 +232,10 @@ namespace PrinoZo.Relatorios
                          left + larguraUtil - sizeDireito.Width,
                          rodapeY);
 
-            // This is reached only after every group has been printed, so it is always false here.
+            // Pages follow while groups remain; the next one gets the next number.
             e.HasMorePages = _currentIndex < grupos.Count;
+            if (e.HasMorePages)
+                _paginaAtual++;
         }
 
     }

@@ -73,11 +73,12 @@ namespace PrinoZo.Views.Components
         }
 
         /// <summary>
-        /// The null-conditional call skips dragging when the control has no window.
+        /// The null-conditional call skips dragging when the control has no window; only the left
+        /// button drags, as DragMove requires.
         /// </summary>
         private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.ButtonState == MouseButtonState.Pressed)
+            if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
             {
                 var window = Window.GetWindow(this);
                 window?.DragMove();

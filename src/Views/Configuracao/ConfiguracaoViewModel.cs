@@ -136,6 +136,7 @@ public class ConfiguracaoViewModel : ViewModelBase
         catch (Exception e)
         {
             Serilog.Log.Error(e, $"{nameof(SalvarCommand)} : ConfiguracoesViewModel");
+            MessageBox.Show("Erro ao salvar a configuração: " + e.Message, "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
         }
         finally
         {

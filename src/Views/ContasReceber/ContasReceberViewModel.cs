@@ -295,6 +295,15 @@ public class ContasReceberViewModel : ViewModelBase
             await _contaReceberRepository.AtualizarAsync(conta);
             await CarregarContasCommand.ExecuteAsync(null);
         }
+        catch (InvalidOperationException ex)
+        {
+            // A refused value or a missing permission is told to the user.
+            System.Windows.MessageBox.Show(
+                ex.Message,
+                "Atenção",
+                System.Windows.MessageBoxButton.OK,
+                System.Windows.MessageBoxImage.Warning);
+        }
         catch (Exception ex)
         {
             Log.Error(ex, $"DescontoCommand: {nameof(ContasReceberViewModel)}");
@@ -335,6 +344,15 @@ public class ContasReceberViewModel : ViewModelBase
 
             await _contaReceberRepository.AtualizarAsync(conta);
             await CarregarContasCommand.ExecuteAsync(null);
+        }
+        catch (InvalidOperationException ex)
+        {
+            // A refused value or a missing permission is told to the user.
+            System.Windows.MessageBox.Show(
+                ex.Message,
+                "Atenção",
+                System.Windows.MessageBoxButton.OK,
+                System.Windows.MessageBoxImage.Warning);
         }
         catch (Exception ex)
         {

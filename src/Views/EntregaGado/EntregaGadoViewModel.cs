@@ -31,13 +31,15 @@ public class EntregaGadoViewModel : ViewModelBase
     private readonly IEntregaGadoRepository _entregaGadoRepository;
 
     private PrinoZo.Models.Festa _festaSelecionada;
+    // Numbers each load, so a load overtaken by a newer one stops adding its rows.
+    private int _carga;
     public Models.Festa FestaSelecionada
     {
         get => _festaSelecionada;
         set
         {
             // Every new festa starts a reload without awaiting it; errors are caught and logged
-            // inside CarregarEntregasAsync.
+            // inside CarregarEntregasAsync, and an older load still paging gives way to it.
             if (SetProperty(ref _festaSelecionada, value))
             {
                 _ = CarregarEntregasAsync();
@@ -110,6 +112,7 @@ public class EntregaGadoViewModel : ViewModelBase
             if (festa is null || usuario is null)
                 return;
 
+            var carga = ++_carga;
             EstaCarregando = true;
             OnPropertyChanged(nameof(EstaCarregando));
 
@@ -128,6 +131,8 @@ public class EntregaGadoViewModel : ViewModelBase
                     usuario.IsAdmin ? null : usuario.Id,
                     pagina,
                     250);
+                if (carga != _carga)
+                    return;
 
                 foreach (var item in resultado.Itens)
                 {
@@ -216,6 +221,13 @@ public class EntregaGadoViewModel : ViewModelBase
 
             foreach (var entregaDto in Entregas)
             {
+                // A row with no address is counted for the warning below and not saved.
+                if (string.IsNullOrWhiteSpace(entregaDto.Endereco))
+                {
+                    entregasSemEndereco++;
+                    continue;
+                }
+
                 // Existing records are updated in place. A row marked as saved but with no
                 // EntregaExistente is neither updated nor inserted.
                 if (entregaDto.JaSalvoNoBanco)
@@ -294,7 +306,7 @@ public class EntregaGadoViewModel : ViewModelBase
 
             // The fallback printer name is reached only on the PDF path. Rows are ordered by
             // bidder name.
-            var printer = new RelatorioEntregaGadoPrinter(Program.ImpressoraA4 ?? "Microsoft Print to PDF", entregasSalvas
+            using var printer = new RelatorioEntregaGadoPrinter(Program.ImpressoraA4 ?? "Microsoft Print to PDF", entregasSalvas
                 .OrderBy(e => e.Pessoa.Nome)
                 .ToList(), festa.Nome);
 

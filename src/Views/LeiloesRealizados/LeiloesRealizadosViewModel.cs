@@ -23,7 +23,12 @@ public class LeiloesRealizadosViewModel : ViewModelBase
     private readonly List<LeilaoRealizadoOpcao> _opcoes = new();
 
     private CancellationTokenSource? _consultaCts;
+    // The search's background load of count, totals and options: only a new search cancels it.
+    private CancellationTokenSource? _complementosCts;
     private bool _consultaExecutada;
+    // The dates of the last search, and whether a load with other filters or dates has run since.
+    private (string Inicio, string Termino) _periodoBuscado;
+    private bool _filtroAlterado;
     private bool _suprimirAtualizacao;
     private ObservableCollection<LeilaoRealizadoItem> _resultadoFiltrados = new();
     private ObservableCollection<OpcaoFiltroLeilao> _prendasFiltradas = new();
@@ -222,7 +227,7 @@ public class LeiloesRealizadosViewModel : ViewModelBase
         DateTime.Today.Year,
         DateTime.Today.Month,
         1)
-        .ToString("dd/MM/yyyy");
+        .ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
     public string DataInicio
     {
         get => _dataInicio;
@@ -237,7 +242,7 @@ public class LeiloesRealizadosViewModel : ViewModelBase
         DateTime.Today.Year,
         DateTime.Today.Month,
         DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month))
-        .ToString("dd/MM/yyyy");
+        .ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
     public string DataTermino
     {
         get => _dataTermino;
@@ -298,7 +303,8 @@ public class LeiloesRealizadosViewModel : ViewModelBase
             Busca,
             PodeBuscar);
 
-        // Page navigation keeps the totals from the last summary, since the filter is unchanged.
+        // Page navigation keeps the totals from the last summary, since the filter is unchanged
+        // (dates edited since the search make CarregarPaginaAsync bring new totals).
         PaginaAnteriorCommand = new AsyncRelayCommand(
             async _ => await CarregarPaginaAsync(PaginaAtual - 1, recalcularResumo: false),
             _ => !EstaCarregando && PaginaAtual > 1);
@@ -369,11 +375,17 @@ public class LeiloesRealizadosViewModel : ViewModelBase
             // period.
             var filtroBase = CriarFiltro(incluirSelecionados: false);
             token = IniciarNovaConsulta();
+            _complementosCts?.Cancel();
+            _complementosCts?.Dispose();
+            _complementosCts = new();
+            var tokenComplementos = _complementosCts.Token;
 
             EstaCarregando = true;
             LimparSelecoes(atualizarPagina: false);
             LimparResumoEPaginacao();
             _consultaExecutada = true;
+            _periodoBuscado = (DataInicio, DataTermino);
+            _filtroAlterado = false;
 
             // Only the first page is awaited, and the loading flag drops right after it, so the
             // grid is usable while count, totals and filter options arrive in the background. This
@@ -381,7 +393,7 @@ public class LeiloesRealizadosViewModel : ViewModelBase
             await CarregarPaginaCoreAsync(pagina: 1, token, recalcularResumo: false, filtroBase);
             EstaCarregando = false;
 
-            _ = CarregarComplementosAsync(filtroBase, token);
+            _ = CarregarComplementosAsync(filtroBase, tokenComplementos);
         }
         catch (OperationCanceledException)
         {
@@ -416,8 +428,9 @@ public class LeiloesRealizadosViewModel : ViewModelBase
     /// <summary>
     /// Runs after the first page is shown. The count comes first so paging can be enabled early,
     /// then totals and filter options load in parallel. Each stage checks the token before applying
-    /// its results, so a superseded search never overwrites newer values. Failures are only logged,
-    /// because the page is already visible.
+    /// its results, so a superseded search never overwrites newer values; paging does not cancel
+    /// it, and after a load with other filters or dates only the options still apply. Failures are
+    /// only logged, because the page is already visible.
     /// </summary>
     private async Task CarregarComplementosAsync(LeilaoRealizadoFiltro filtro, CancellationToken token)
     {
@@ -430,7 +443,8 @@ public class LeiloesRealizadosViewModel : ViewModelBase
             await contagemTask;
             // Stops a count from a cancelled search from replacing the pager of the current one.
             token.ThrowIfCancellationRequested();
-            AplicarQuantidade(contagemTask.Result);
+            if (!_filtroAlterado)
+                AplicarQuantidade(contagemTask.Result);
 
             var resumoTask = MedirConsultaAsync(
                 "totais",
@@ -443,7 +457,8 @@ public class LeiloesRealizadosViewModel : ViewModelBase
             await Task.WhenAll(resumoTask, opcoesTask);
             token.ThrowIfCancellationRequested();
 
-            AplicarResumo(resumoTask.Result);
+            if (!_filtroAlterado)
+                AplicarResumo(resumoTask.Result);
             _opcoes.Clear();
             _opcoes.AddRange(opcoesTask.Result);
             AtualizarListasFiltros();
@@ -471,6 +486,9 @@ public class LeiloesRealizadosViewModel : ViewModelBase
         {
             EstaCarregando = true;
             var filtro = CriarFiltro();
+            // Dates edited since the search make a page a new query, with its own totals.
+            recalcularResumo |= (DataInicio, DataTermino) != _periodoBuscado;
+            _filtroAlterado |= recalcularResumo;
             await CarregarPaginaCoreAsync(pagina, token, recalcularResumo, filtro);
         }
         catch (OperationCanceledException)
@@ -690,7 +708,10 @@ public class LeiloesRealizadosViewModel : ViewModelBase
             LoteSelecionado = null;
             LoteFiltroTexto = string.Empty;
             TipoSelecionado = TipoPrendaFiltro.Ambos;
-            OrdemSelecionada = OrdemLeiloes.Sequência;
+            // A search keeps the chosen ordering, which its filter already carries; clearing the
+            // filters resets it.
+            if (atualizarPagina)
+                OrdemSelecionada = OrdemLeiloes.Sequência;
             AtualizarListasFiltros();
         }
         finally
@@ -822,7 +843,7 @@ public class LeiloesRealizadosViewModel : ViewModelBase
             // the screen.
             EstaCarregando = true;
             var itens = await ObterItensRelatorioAsync();
-            var print = new RelatorioLeilaoPrinter(
+            using var print = new RelatorioLeilaoPrinter(
                 Program.ImpressoraA4,
                 itens,
                 DataInicio,
@@ -863,7 +884,7 @@ public class LeiloesRealizadosViewModel : ViewModelBase
             // before it, and finally resets it anyway.
             EstaCarregando = true;
             var itens = await ObterItensRelatorioAsync();
-            var print = new RelatorioLeilaoPrinter(
+            using var print = new RelatorioLeilaoPrinter(
                 Program.ImpressoraA4 ?? "Microsoft Print to PDF",
                 itens,
                 DataInicio,

@@ -152,7 +152,7 @@ namespace PrinoZo.Views.MainWindow
                 else
                 {
                     // ForcaLogin is started without being awaited, so its exceptions are not seen
-                    // by the catch below.
+                    // by the catch below; ForcaLogin reports them itself.
                     b = ForcaLogin();
                 }                
             }
@@ -203,9 +203,13 @@ namespace PrinoZo.Views.MainWindow
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                throw;
+                // Nothing awaits this task: the failure is logged and shown, and, as when the
+                // login is refused, the system closes.
+                Log.Error(ex, "ForcaLogin : MainWindowViewModel");
+                MessageBox.Show("Não foi possível verificar o login: " + ex.Message + "\n\n O Sistema será fechado.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
+                Application.Current.Shutdown();
             }
         }
 
@@ -342,8 +346,9 @@ namespace PrinoZo.Views.MainWindow
                             OnPropertyChanged(nameof(SyncPendente));
                         });
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Log.Error(ex, "IniciarVerificacaoSync : MainWindowViewModel");
                     }
                 }
                 finally

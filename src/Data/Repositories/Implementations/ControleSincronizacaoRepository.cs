@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 
 namespace PrinoZo.Data.Repositories.Implementations
@@ -62,7 +63,10 @@ namespace PrinoZo.Data.Repositories.Implementations
             int skip = (pagina - 1) * tamanhoPagina;
             if (skip < 0) skip = 0;
 
-            // Without an OrderBy the order of rows across pages is up to the database.
+            // A filter that orders keeps its order; else pages follow the newest upload, then Id,
+            // so no row repeats or is skipped across pages.
+            if (query.Expression is not MethodCallExpression { Method.Name: "OrderBy" or "OrderByDescending" or "ThenBy" or "ThenByDescending" })
+                query = query.OrderByDescending(e => e.UltimaDataUpload).ThenBy(e => e.Id);
             List<ControleSincronizacao> itens = await query.Skip(skip).Take(tamanhoPagina).AsNoTracking().ToListAsync();
 
             return (itens, totalPaginas);

@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 
 namespace PrinoZo.Data.Repositories.Implementations
@@ -25,6 +26,10 @@ namespace PrinoZo.Data.Repositories.Implementations
 
             if (filtro != null)
                 query = filtro(query);
+            // A filter that orders keeps its order; else pages follow creation, then Id, so the
+            // pages and the split sub-queries see the same rows.
+            if (query.Expression is not MethodCallExpression { Method.Name: "OrderBy" or "OrderByDescending" or "ThenBy" or "ThenByDescending" })
+                query = query.OrderBy(e => e.CreatedAt).ThenBy(e => e.Id);
 
             // Counting ignores includes, so the total is one row per delivery.
             int total = await query.CountAsync();

@@ -80,7 +80,9 @@ namespace PrinoZo.Services.Api.Endpoints
                     await DelayBackoffAsync(tentativa, baseDelayMs, ct).ConfigureAwait(false);
                     continue;
                 }
-                catch (HttpRequestException) when (tentativa < maxRetries)
+                // A status already answered (EnsureSuccessStatusCode) is final; only transport
+                // failures, which carry no status, are retried.
+                catch (HttpRequestException ex) when (ex.StatusCode == null && tentativa < maxRetries)
                 {
                     await DelayBackoffAsync(tentativa, baseDelayMs, ct).ConfigureAwait(false);
                     continue;
@@ -96,8 +98,9 @@ namespace PrinoZo.Services.Api.Endpoints
 
         public async Task<List<LogAlteracoes>> BaixarLogsAsync(DateTime lastSync)
         {
-            // The "O" format gives a round-trip ISO 8601 timestamp that keeps the DateTime kind.
-            var uri = $"/sync/downloadLogs?lastSync={lastSync:O}";
+            // The "O" format gives a round-trip ISO 8601 timestamp that keeps the DateTime kind;
+            // escaped, so the "+" of a positive offset is not read as a space.
+            var uri = $"/sync/downloadLogs?lastSync={Uri.EscapeDataString(lastSync.ToString("O"))}";
             var logs = await _http.GetFromJsonAsync<List<LogAlteracoes>>(uri);
             return logs ?? new List<LogAlteracoes>();
         }
@@ -112,7 +115,7 @@ namespace PrinoZo.Services.Api.Endpoints
             {
                 var user = Program.Usuario ?? throw new InvalidOperationException("Usuário não logado.");
 
-                var path = $"/sync/countLogs?terminalId={user.Id}&lastSync={lastSync:o}";
+                var path = $"/sync/countLogs?terminalId={user.Id}&lastSync={Uri.EscapeDataString(lastSync.ToString("o"))}";
 
                 var qtd = await _http.GetFromJsonAsync<int>(path);
                 return qtd;

@@ -4,6 +4,7 @@ using PrinoZo.Views.Festa.Lista;
 using Microsoft.Win32;
 using System.Globalization;
 using System.IO;
+using System.Windows;
 using System.Windows.Input;
 
 namespace PrinoZo.Views.Festa.Cadastro
@@ -98,9 +99,9 @@ namespace PrinoZo.Views.Festa.Cadastro
                 Cidade = editFesta.Cidade ?? "";
                 // The dates are formatted in the same pattern Salvar parses, so an unchanged edit
                 // round-trips.
-                DataInicio = editFesta.DataInicio.ToString("dd/MM/yyyy");
-                DataTermino = editFesta.DataTermino.ToString("dd/MM/yyyy");
-                VencimentoPromossoria = editFesta.VencimentoPromossoria.ToString("dd/MM/yyyy");
+                DataInicio = editFesta.DataInicio.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+                DataTermino = editFesta.DataTermino.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+                VencimentoPromossoria = editFesta.VencimentoPromossoria.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                 ResponsavelPromossoria = editFesta.ResponsavelPromossoria ?? "";
                 Logotipo = editFesta.Logotipo;
             }
@@ -153,14 +154,17 @@ namespace PrinoZo.Views.Festa.Cadastro
                 OnPropertyChanged("EstaCarregando");
 
                 // ParseExact uses InvariantCulture so the dd/MM/yyyy pattern does not depend on
-                // the machine's locale. A parse failure lands in the catch block, and FestaSalva
-                // is not raised.
+                // the machine's locale. A parse failure lands in its catch block, which tells the
+                // user, and FestaSalva is not raised.
                 var dataInicio = DateTime.ParseExact(DataInicio, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                 var dataTermino = DateTime.ParseExact(DataTermino, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                 var vencimento = DateTime.ParseExact(VencimentoPromossoria, "dd/MM/yyyy", CultureInfo.InvariantCulture);
 
                 if (_isEdicao && _festaOriginal != null)
                 {
+                    // A failed update puts the caller's instance back as it was.
+                    var anterior = (_festaOriginal.Nome, _festaOriginal.Local, _festaOriginal.Cidade, _festaOriginal.Logotipo,
+                        _festaOriginal.DataInicio, _festaOriginal.DataTermino, _festaOriginal.VencimentoPromossoria, _festaOriginal.ResponsavelPromossoria);
                     _festaOriginal.Nome = Nome;
                     _festaOriginal.Local = Local;
                     _festaOriginal.Cidade = Cidade;
@@ -170,7 +174,16 @@ namespace PrinoZo.Views.Festa.Cadastro
                     _festaOriginal.VencimentoPromossoria = vencimento;
                     _festaOriginal.ResponsavelPromossoria = ResponsavelPromossoria;
 
-                    await _festaRepository.AtualizarAsync(_festaOriginal);
+                    try
+                    {
+                        await _festaRepository.AtualizarAsync(_festaOriginal);
+                    }
+                    catch
+                    {
+                        (_festaOriginal.Nome, _festaOriginal.Local, _festaOriginal.Cidade, _festaOriginal.Logotipo,
+                            _festaOriginal.DataInicio, _festaOriginal.DataTermino, _festaOriginal.VencimentoPromossoria, _festaOriginal.ResponsavelPromossoria) = anterior;
+                        throw;
+                    }
                     // FestaSalva is raised only after the repository call completes, so the window
                     // closes only on a successful save.
                     FestaSalva?.Invoke(_festaOriginal);
@@ -195,9 +208,14 @@ namespace PrinoZo.Views.Festa.Cadastro
                     FestaSalva?.Invoke(festa);
                 }
             }
+            catch (FormatException)
+            {
+                MessageBox.Show("Informe datas válidas no formato dd/MM/aaaa.", "Atenção", MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
             catch (Exception ex)
             {
                 Serilog.Log.Error(ex, "SalvarCommand: FestaCadastroViewModel");
+                MessageBox.Show("Não foi possível salvar a festa.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {

@@ -127,11 +127,16 @@ namespace PrinoZo.Views.Festa.Lista
                     return query.OrderBy(p => p.Nome);
                 });
 
-                TotalPaginas = totalPaginas;
+                // No festival still makes one (empty) page.
+                TotalPaginas = Math.Max(1, totalPaginas);
                 // Clamps the page after the list shrinks. For example, if the user was on page 3
-                // and a delete leaves 2 pages, PaginaAtual becomes 2, but the items shown are
-                // still the ones returned for page 3.
-                if (PaginaAtual > TotalPaginas) PaginaAtual = TotalPaginas;
+                // and a delete leaves 2 pages, PaginaAtual becomes 2 and page 2 is read instead.
+                if (PaginaAtual > TotalPaginas)
+                {
+                    PaginaAtual = TotalPaginas;
+                    await Buscar(b);
+                    return;
+                }
             
 
                 foreach (var item in items)
@@ -179,13 +184,15 @@ namespace PrinoZo.Views.Festa.Lista
                 OnPropertyChanged("EstaCarregando");
 
                 // Awaiting the reload keeps the delete and the refresh in order. EstaCarregando is
-                // reset by Buscar's finally block, and only if this point is reached.
+                // reset by Buscar's finally block, or by the catch below when the delete fails.
                 await _festaRepository.RemoverAsync(festa.Id);
                 await BuscarCommand.ExecuteAsync(null);
             }
             catch (Exception ex)
             {
                 Serilog.Log.Error(ex, "ExcluirCommand: FestaListaViewModel");
+                EstaCarregando = false;
+                OnPropertyChanged("EstaCarregando");
             }
         }
 

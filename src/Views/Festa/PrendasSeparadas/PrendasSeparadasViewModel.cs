@@ -163,6 +163,7 @@ namespace PrinoZo.Views.Festa.PrendasSeparadas
             catch (Exception ex)
             {
                 Log.Error(ex, "SalvarCommand : PrendasSeparadasViewModel");
+                MessageBox.Show("Não foi possível salvar o lote.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -230,11 +231,16 @@ namespace PrinoZo.Views.Festa.PrendasSeparadas
                         return query.OrderBy(p => p.Lote);
                     });
 
-                TotalPaginas = total;
-                // Moves back to the last page when deleting empties it; the items already returned
-                // for the old page number are still shown.
+                // No lot still makes one (empty) page.
+                TotalPaginas = Math.Max(1, total);
+                // Moves back to the last page when deleting empties it, and reads that page
+                // instead.
                 if (PaginaAtual > TotalPaginas)
+                {
                     PaginaAtual = TotalPaginas;
+                    await BuscarPrendasSeparadas(null);
+                    return;
+                }
 
                 foreach (var item in items)
                     Resultados.Add(item);

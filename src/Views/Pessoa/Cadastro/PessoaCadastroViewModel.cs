@@ -4,6 +4,7 @@ using PrinoZo.Models;
 using Serilog;
 using System;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Input;
 
 namespace PrinoZo.Views.Pessoa.Cadastro
@@ -72,15 +73,24 @@ namespace PrinoZo.Views.Pessoa.Cadastro
                 EstaCarregando = true;
                 OnPropertyChanged(nameof(EstaCarregando));
 
-                // The edited object is changed in place before the update call, so callers holding
-                // it see the new values even if the update throws.
+                // The edited object is changed in place before the update call; a failed update
+                // puts its old values back, so callers holding it never see unsaved values.
                 if (_isEdicao && _pessoaOriginal != null)
                 {
+                    var anterior = (_pessoaOriginal.Nome, _pessoaOriginal.Apelido, _pessoaOriginal.CPF_CNPJ);
                     _pessoaOriginal.Nome = Nome;
                     _pessoaOriginal.Apelido = Apelido;
                     _pessoaOriginal.CPF_CNPJ = CPF_CNPJ;
 
-                    await _pessoaRepository.AtualizarAsync(_pessoaOriginal);
+                    try
+                    {
+                        await _pessoaRepository.AtualizarAsync(_pessoaOriginal);
+                    }
+                    catch
+                    {
+                        (_pessoaOriginal.Nome, _pessoaOriginal.Apelido, _pessoaOriginal.CPF_CNPJ) = anterior;
+                        throw;
+                    }
                     PessoaSalva?.Invoke(_pessoaOriginal);
                 }
                 else
@@ -97,7 +107,11 @@ namespace PrinoZo.Views.Pessoa.Cadastro
                     PessoaSalva?.Invoke(Registro);
                 }
             }
-            catch (Exception ex) { Log.Error(ex, "SalvarCommand: PessoaCadastroViewModel"); }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "SalvarCommand: PessoaCadastroViewModel");
+                MessageBox.Show("Não foi possível salvar a pessoa.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             finally
             {
                 EstaCarregando = false;

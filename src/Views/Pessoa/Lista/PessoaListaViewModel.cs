@@ -145,11 +145,12 @@ public class PessoaListaViewModel : ViewModelBase
             TotalPaginas = Math.Max(1, (int)Math.Ceiling(total / 50.0));
 
             // If the total shrinks, for example after a delete empties the last page, the current
-            // page is pulled back to the new last page; the rows already loaded still come from
-            // the old page number.
+            // page is pulled back to the new last page, and that page is read instead.
             if (PaginaAtual > TotalPaginas)
             {
                 PaginaAtual = TotalPaginas;
+                await Buscar(b);
+                return;
             }
 
             foreach (var i in lista)
@@ -201,10 +202,11 @@ public class PessoaListaViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            // Se der ruim no banco (ela tem telefone preso), registra o erro
+            // Se der ruim no banco (ela tem telefone preso), registra o erro e avisa
             Serilog.Log.Error(ex, "ExcluirCommand: PessoaListaViewModel");
             EstaCarregando = false;
             OnPropertyChanged(nameof(EstaCarregando));
+            MessageBox.Show("Não foi possível excluir a pessoa.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 }

@@ -115,9 +115,13 @@ namespace PrinoZo.Views.Pessoa.Telefones
 
                 TotalPaginas = Math.Max(1, (int)Math.Ceiling(paginaAtual / 50.0));
                 // Keeps the current page in range when rows were removed, for example after
-                // deleting the last phone on the last page.
+                // deleting the last phone on the last page, and reads that page instead.
                 if (PaginaAtual > TotalPaginas)
+                {
                     PaginaAtual = TotalPaginas;
+                    await BuscarTelefones(b);
+                    return;
+                }
 
                 foreach (var Registro in Registros)
                 {
@@ -208,6 +212,9 @@ namespace PrinoZo.Views.Pessoa.Telefones
             catch (Exception ex)
             {
                 Log.Error(ex, $"ExcluirCommand: {this.GetType().Name}");
+                EstaCarregando = false;
+                OnPropertyChanged(nameof(EstaCarregando));
+                MessageBox.Show("Não foi possível excluir o telefone.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -246,12 +253,23 @@ namespace PrinoZo.Views.Pessoa.Telefones
                 if (string.IsNullOrWhiteSpace(item.NovoTelefone)) return;
 
                 var index = Resultados.IndexOf(item);
+                var anterior = (item.Telefone, item.Descricao);
                 item.Telefone = item.NovoTelefone;
                 item.Descricao = item.NovaDescricao;
 
-                // Telefone and Descricao are already overwritten before this call, so if it throws
-                // the row shows values that were never stored.
-                await _pessoaTelefoneRepository.AtualizarAsync(item);
+                // Telefone and Descricao are overwritten before this call; if it throws they get
+                // their stored values back and the row stays in edit mode.
+                try
+                {
+                    await _pessoaTelefoneRepository.AtualizarAsync(item);
+                }
+                catch (Exception ex)
+                {
+                    (item.Telefone, item.Descricao) = anterior;
+                    Log.Error(ex, $"SalvarEdicaoCommand: {this.GetType().Name}");
+                    MessageBox.Show("Não foi possível salvar o telefone.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
 
                 item.EmEdicao = false;
                 // Remove and reinsert makes the list redraw the row in read mode.

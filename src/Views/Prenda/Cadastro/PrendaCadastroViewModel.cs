@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Input;
 using PrinoZo.Data.Repositories.Interfaces;
 using PrinoZo.Helpers;
@@ -92,15 +93,24 @@ namespace PrinoZo.Views.Prenda.Cadastro
                 if (_isEdicao && _prendaOriginal != null)
                 {
                     // Atualiza
+                    var anterior = (_prendaOriginal.Nome, _prendaOriginal.Tipo);
                     _prendaOriginal.Nome = Nome;
-                    // The original instance is changed before the repository call, so if the
-                    // update throws, the caller's object already holds the new values.
+                    // The original instance is changed before the repository call; if the update
+                    // throws, the caller's object gets its old values back.
                     _prendaOriginal.Tipo = TipoSelecionado;
 
 
-                    await _prendaRepository.AtualizarAsync(_prendaOriginal);
+                    try
+                    {
+                        await _prendaRepository.AtualizarAsync(_prendaOriginal);
+                    }
+                    catch
+                    {
+                        (_prendaOriginal.Nome, _prendaOriginal.Tipo) = anterior;
+                        throw;
+                    }
                     // Raised only after the repository call returns; a failed save is logged and
-                    // the event never fires.
+                    // shown, and the event never fires.
                     PrendaSalva?.Invoke(_prendaOriginal);
                 }
                 else
@@ -118,8 +128,9 @@ namespace PrinoZo.Views.Prenda.Cadastro
             }
             catch (Exception ex)
             {
-                // Errors are only logged, the window gets no message and stays open.
+                // Errors are logged and shown; the window stays open.
                 Log.Error(ex, $"SalvarCommand: {this.GetType().Name}");
+                MessageBox.Show("Não foi possível salvar a prenda.", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {

@@ -226,8 +226,14 @@ namespace PrinoZo.Views.Prenda.Lista
                 });
 
                 TotalPaginas = Math.Max(1, (int)Math.Ceiling(totalPaginas / 50.0));
-                // Moves the page back when deleting or filtering leaves fewer pages than before.
-                if (PaginaAtual > TotalPaginas) PaginaAtual = TotalPaginas;
+                // Moves the page back when deleting or filtering leaves fewer pages than before, and
+                // reads that page instead.
+                if (PaginaAtual > TotalPaginas)
+                {
+                    PaginaAtual = TotalPaginas;
+                    await Buscar(null);
+                    return;
+                }
 
                 foreach (var p in pessoas)
                     Resultados.Add(p);

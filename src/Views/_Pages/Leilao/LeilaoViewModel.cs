@@ -112,6 +112,12 @@ namespace PrinoZo.Views._Pages.Leilao
                         {
                             ValorArrematadoDecimal = resultDecimal;
                         }
+                        // A cleared or unparsable amount counts as zero, so no amount other than
+                        // the one on screen can be saved.
+                        else
+                        {
+                            ValorArrematadoDecimal = 0;
+                        }
                     }
                 }
             }
@@ -251,18 +257,18 @@ namespace PrinoZo.Views._Pages.Leilao
             GuardarCommand = new AsyncRelayCommand(Guardar, PodeSalvar);
 
             RegisterCommandForProperty(nameof(NomeArrematador), FinalizarCommand);
-            RegisterCommandForProperty(nameof(ValorArrematado), FinalizarCommand);
+            RegisterCommandForProperty(nameof(ValorArrematadoDecimal), FinalizarCommand);
             RegisterCommandForProperty(nameof(EstaCarregando), FinalizarCommand);
 
             RegisterCommandForProperty(nameof(NomeArrematador), ReleiloarCommand);
-            RegisterCommandForProperty(nameof(ValorArrematado), ReleiloarCommand);
+            RegisterCommandForProperty(nameof(ValorArrematadoDecimal), ReleiloarCommand);
             RegisterCommandForProperty(nameof(EstaCarregando), ReleiloarCommand);
 
             RegisterCommandForProperty(nameof(NomeArrematador), GuardarCommand);
-            RegisterCommandForProperty(nameof(ValorArrematado), GuardarCommand);
+            RegisterCommandForProperty(nameof(ValorArrematadoDecimal), GuardarCommand);
             RegisterCommandForProperty(nameof(EstaCarregando), GuardarCommand);
 
-            RegisterCommandForProperty(nameof(ValorArrematado), PausarCommand);
+            RegisterCommandForProperty(nameof(ValorArrematadoDecimal), PausarCommand);
             RegisterCommandForProperty(nameof(EstaCarregando), PausarCommand);
 
         }
