@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Threading.Tasks;
 
 namespace PrinoZo.Data.Repositories.Implementations
@@ -65,7 +64,7 @@ namespace PrinoZo.Data.Repositories.Implementations
 
             // A filter that orders keeps its order; else pages follow the newest upload, then Id,
             // so no row repeats or is skipped across pages.
-            if (query.Expression is not MethodCallExpression { Method.Name: "OrderBy" or "OrderByDescending" or "ThenBy" or "ThenByDescending" })
+            if (!EstaOrdenada(query))
                 query = query.OrderByDescending(e => e.UltimaDataUpload).ThenBy(e => e.Id);
             List<ControleSincronizacao> itens = await query.Skip(skip).Take(tamanhoPagina).AsNoTracking().ToListAsync();
 

@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Threading.Tasks;
 
 namespace PrinoZo.Data.Repositories.Implementations
@@ -28,7 +27,7 @@ namespace PrinoZo.Data.Repositories.Implementations
                 query = filtro(query);
             // A filter that orders keeps its order; else pages follow creation, then Id, so the
             // pages and the split sub-queries see the same rows.
-            if (query.Expression is not MethodCallExpression { Method.Name: "OrderBy" or "OrderByDescending" or "ThenBy" or "ThenByDescending" })
+            if (!EstaOrdenada(query))
                 query = query.OrderBy(e => e.CreatedAt).ThenBy(e => e.Id);
 
             // Counting ignores includes, so the total is one row per delivery.

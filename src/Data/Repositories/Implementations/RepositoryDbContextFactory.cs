@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using System.Linq.Expressions;
 
 namespace PrinoZo.Data.Repositories.Implementations;
 
@@ -14,4 +15,10 @@ public abstract class RepositoryDbContextFactory
     {
         DbContextFactory = dbContextFactory;
     }
+
+    /// <summary>
+    /// True when the query's last step orders it, as a caller's filter may do before paging.
+    /// </summary>
+    protected static bool EstaOrdenada(IQueryable query) =>
+        query.Expression is MethodCallExpression { Method.Name: "OrderBy" or "OrderByDescending" or "ThenBy" or "ThenByDescending" };
 }
