@@ -17,7 +17,7 @@ namespace PrinoZo.Helpers
         private static readonly string AppInstallerUrl = "https://updates.example/package/MELVATIA.GerenciadorLeiloes.Package.appinstaller";
         private static readonly string AppInstallerLocalPath = Path.Combine(Path.GetTempPath(), "MELVATIA.GerenciadorLeiloes.Package.appinstaller");
 
-        public static async Task VerificaAtuazacaoAsync()
+        public static async Task VerificaAtualizacaoAsync()
         {
             try
             {

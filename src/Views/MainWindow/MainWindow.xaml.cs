@@ -26,7 +26,7 @@ namespace PrinoZo.Views.MainWindow
             Loaded += async (_, _) =>
             {
                 navigation.NavegarPara<HomePageView>();
-                await Helpers.Atualizador.VerificaAtuazacaoAsync();
+                await Helpers.Atualizador.VerificaAtualizacaoAsync();
                 viewModel?.VerificaUsuarioLogadoCommand.Execute(null);
             };
         }
