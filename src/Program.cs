@@ -238,11 +238,11 @@ namespace PrinoZo
                 };
 
                 // Ensure database is created and migrations are applied
-                using (var scope = host.Services.GetRequiredService<IDbContextFactory<AppDbContext>>().CreateDbContext())
+                using (var context = host.Services.GetRequiredService<IDbContextFactory<AppDbContext>>().CreateDbContext())
                 {
                     // Pending migrations are applied before any window opens, so views never query
                     // a schema that is behind the model.
-                    scope.Database.Migrate(); // This will create the database and apply any pending migrations
+                    context.Database.Migrate(); // This will create the database and apply any pending migrations
                 }
 
                 var app = new App();

@@ -80,14 +80,14 @@ namespace PrinoZo.Data.Repositories.Implementations
         {
             await using var context = await DbContextFactory.CreateDbContextAsync();
 
-            foreach (var prenda in novas)
+            foreach (var entrega in novas)
             {
-                context.Entry(prenda).State = Microsoft.EntityFrameworkCore.EntityState.Added;
+                context.Entry(entrega).State = Microsoft.EntityFrameworkCore.EntityState.Added;
             }
 
-            foreach (var prenda in atualizadas)
+            foreach (var entrega in atualizadas)
             {
-                context.Entry(prenda).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                context.Entry(entrega).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
             }
 
             await context.SaveChangesAsync();
