@@ -153,7 +153,7 @@ namespace PrinoZo.Views.MainWindow
                 {
                     // ForcaLogin is started without being awaited, so its exceptions are not seen
                     // by the catch below; ForcaLogin reports them itself.
-                    b = ForcaLogin();
+                    _ = ForcaLogin();
                 }                
             }
             catch (Exception ex)
