@@ -28,8 +28,7 @@ public partial class ConfiguracaoView : Window
         // password is copied in by hand once the window has loaded.
         Loaded += (_, _) =>
         {
-            var senhaAtual = vm.BuscaConfigConexao();
-            SenhaBox.Password = senhaAtual;
+            SenhaBox.Password = vm.BuscaConfigConexao();
         };
     }
 

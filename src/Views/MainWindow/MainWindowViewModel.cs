@@ -634,8 +634,7 @@ namespace PrinoZo.Views.MainWindow
 
                 try
                 {
-                    var result = await action(timeoutCts.Token).ConfigureAwait(false);
-                    return result;
+                    return await action(timeoutCts.Token).ConfigureAwait(false);
                 }
                 catch (OperationCanceledException) when (timeoutCts.IsCancellationRequested && !ct.IsCancellationRequested && tentativa < maxTentativas)
                 {
@@ -665,8 +664,7 @@ namespace PrinoZo.Views.MainWindow
                 // out before the exception is passed on. In the timer this ends the check, and in
                 // a manual sync it lands in the sync's catch block.
                 var usuario = Program.Usuario ?? throw new InvalidOperationException("Usuário não identificado.");
-                var token = await _apiService.Auth.LoginComToken(usuario.TokenAutenticacao);
-                var usuarioLogado = token ?? throw new InvalidOperationException("Usuário não autenticado");
+                var usuarioLogado = await _apiService.Auth.LoginComToken(usuario.TokenAutenticacao) ?? throw new InvalidOperationException("Usuário não autenticado");
 
                 _apiService.SetToken(usuarioLogado.token);
             }

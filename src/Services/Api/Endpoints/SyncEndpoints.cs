@@ -117,8 +117,7 @@ namespace PrinoZo.Services.Api.Endpoints
 
                 var path = $"/sync/countLogs?terminalId={user.Id}&lastSync={Uri.EscapeDataString(lastSync.ToString("o"))}";
 
-                var qtd = await _http.GetFromJsonAsync<int>(path);
-                return qtd;
+                return await _http.GetFromJsonAsync<int>(path);
             }
             catch (Exception ex)
             {
