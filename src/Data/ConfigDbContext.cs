@@ -76,7 +76,7 @@ public class ConfigDbContext : DbContext
                                             .Where(e => e.Descricao == descricao)
                                             .FirstOrDefaultAsync();
 
-                return configuracao ?? null;
+                return configuracao;
             }
         }
         catch (Exception ex)

@@ -257,7 +257,7 @@ namespace PrinoZo.Views.MainWindow
 
             await using ConfigDbContext db = new ConfigDbContext();
 
-            ConexaoConfig? configTema = await db.Configuracoes.OfType<ConexaoConfig>().FirstOrDefaultAsync();
+            ConexaoConfig? configTema = await db.Configuracoes.FirstOrDefaultAsync();
 
             // The theme is switched in memory even when no connection config row exists. In that
             // case the choice is not saved.

@@ -38,7 +38,7 @@ namespace PrinoZo.Data.Repositories.Implementations
 
             List<EntregaGado> itens = await query.Skip(skip).Take(tamanhoPagina).ToListAsync();
 
-            return (itens.AsEnumerable(), totalPaginas);
+            return (itens, totalPaginas);
         }
 
         public async Task<EntregaGado> BuscarPorIdAsync(Guid id)

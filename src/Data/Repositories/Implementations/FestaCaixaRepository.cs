@@ -33,7 +33,7 @@ namespace PrinoZo.Data.Repositories.Implementations
 
             List<FestaCaixa> itens = await query.Skip(skip).Take(tamanhoPagina).ToListAsync();
 
-            return (itens.AsEnumerable(), totalPaginas);
+            return (itens, totalPaginas);
         }
 
         public async Task AdicionarAsync(FestaCaixa entidade)

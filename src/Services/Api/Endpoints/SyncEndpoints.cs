@@ -28,7 +28,7 @@ namespace PrinoZo.Services.Api.Endpoints
         /// </summary>
         public async Task EnviarLogsAsync(List<LogAlteracoes> logs, CancellationToken ct = default)
         {
-            var user = Program.Usuario!;
+            var user = Program.Usuario;
 
             if (user == null)
                 throw new InvalidOperationException("Usuário não logado.");
