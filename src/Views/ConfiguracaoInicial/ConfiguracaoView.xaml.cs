@@ -1,12 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
-using PrinoZo.Data;
-using PrinoZo.Models;
-using Microsoft.EntityFrameworkCore;
-
-using System.Windows;
-using System.Windows.Controls;
 using System.Runtime.CompilerServices;
 using PrinoZo.Data;
 using PrinoZo.Helpers;
