@@ -283,7 +283,7 @@ namespace PrinoZo
         /// </summary>
         private static async Task<(string ImpressoraTermica, string ImpressoraA4)> CarregarImpressorasAsync()
         {
-            // 1. Dispara as tarefas simultaneamente
+            // Dispara as tarefas simultaneamente
             var impressoraTermicaTask = ConfigDbContext.ObterConfiguracaoSistema("ImpressoraTermica");
             var impressoraA4Task = ConfigDbContext.ObterConfiguracaoSistema("ImpressoraA4");
 
