@@ -138,7 +138,7 @@ namespace PrinoZo.Relatorios
 
             // Agrupar por Pessoa
             var grupos = _entregas
-                .GroupBy(fle => new { fle.PessoaId, fle.Endereco })
+                .GroupBy(entrega => new { entrega.PessoaId, entrega.Endereco })
                 .ToList();
             float topoLinhas = top;
 
@@ -147,27 +147,27 @@ namespace PrinoZo.Relatorios
                 var grupo = grupos[_currentIndex];
                 // Phone and name come from the first entry in the group. Other entries of the same
                 // buyer are assumed to carry the same person.
-                var ArrematadorEntrega = grupo.First();
-                var arrematador = ArrematadorEntrega.Pessoa;
+                var primeiraEntrega = grupo.First();
+                var arrematador = primeiraEntrega.Pessoa;
 
-                var telefones = ArrematadorEntrega.Pessoa.Telefones;
+                var telefones = primeiraEntrega.Pessoa.Telefones;
                 var telefone = telefones != null && telefones.Count > 0 ? telefones.First().Telefone : "-";
 
                 var lotes = new List<string>();
                 // Numeric lots are ordered by number, so "2" comes before "10"; other lots follow,
                 // as text.
-                foreach (var festaLeilao in grupo
-                    .OrderBy(flf => int.TryParse(flf.FestaLeilao.Prenda.Lote, out var numero) ? numero : int.MaxValue)
-                    .ThenBy(flf => flf.FestaLeilao.Prenda.Lote))
+                foreach (var entrega in grupo
+                    .OrderBy(entrega => int.TryParse(entrega.FestaLeilao.Prenda.Lote, out var numero) ? numero : int.MaxValue)
+                    .ThenBy(entrega => entrega.FestaLeilao.Prenda.Lote))
                 {
-                    var lote = festaLeilao.FestaLeilao.Prenda.Lote;
+                    var lote = entrega.FestaLeilao.Prenda.Lote;
                     // Blank lots are left out of the list. A buyer whose lots are all blank still
                     // gets a row with an empty lot column.
                     if (!string.IsNullOrWhiteSpace(lote))
                     {
-                        if (festaLeilao.FestaLeilao.DoadoPara != null)
+                        if (entrega.FestaLeilao.DoadoPara != null)
                         {
-                            lotes.Add(festaLeilao.FestaLeilao.DoadoPara.Nome + ": " + lote);
+                            lotes.Add(entrega.FestaLeilao.DoadoPara.Nome + ": " + lote);
                         }
                         else
                         {
@@ -177,7 +177,7 @@ namespace PrinoZo.Relatorios
                 }
 
                 float altNome = g.MeasureString(arrematador.Nome, _fontTexto, (int)colWidths[0]).Height;
-                float altEndereco = g.MeasureString(ArrematadorEntrega.Endereco ?? "", _fontTexto, (int)colWidths[3]).Height;
+                float altEndereco = g.MeasureString(primeiraEntrega.Endereco ?? "", _fontTexto, (int)colWidths[3]).Height;
                 float altTelefone = g.MeasureString(telefone ?? "", _fontTexto, (int)colWidths[2]).Height;
                 float altLotes = g.MeasureString(string.Join(", ", lotes) ?? "", _fontTexto, (int)colWidths[1]).Height;
                 // The row height is the tallest of the four wrapped columns plus 4 units of
@@ -207,7 +207,7 @@ namespace PrinoZo.Relatorios
                 x += colWidths[1];
                 g.DrawString(telefone ?? "", _fontTexto, Brushes.Black, new RectangleF(x, top, colWidths[2], altura));
                 x += colWidths[2];
-                g.DrawString(ArrematadorEntrega.Endereco ?? "", _fontTexto, Brushes.Black, new RectangleF(x, top, colWidths[3], altura));
+                g.DrawString(primeiraEntrega.Endereco ?? "", _fontTexto, Brushes.Black, new RectangleF(x, top, colWidths[3], altura));
 
                 top += altura;
                 _currentIndex++;
