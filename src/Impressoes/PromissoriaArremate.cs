@@ -184,11 +184,11 @@ namespace PrinoZo.Impressoes
                 float larguraMetade = largura / 2 - 10;
 
                 // Medir alturas reais dos textos
-                var larguraEsquerda = g.MeasureString(textoEsquerda, fonte, (int)larguraMetade).Height;
-                var larguraDireita = g.MeasureString(textoDireita, fonte, (int)larguraMetade).Height;
+                var alturaEsquerda = g.MeasureString(textoEsquerda, fonte, (int)larguraMetade).Height;
+                var alturaDireita = g.MeasureString(textoDireita, fonte, (int)larguraMetade).Height;
 
                 // Desenhar usando a maior altura das duas metades
-                float alturaMaxima = Math.Max(larguraEsquerda, larguraDireita);
+                float alturaMaxima = Math.Max(alturaEsquerda, alturaDireita);
 
                 RectangleF areaEsquerda = new RectangleF(
                     margemX,
