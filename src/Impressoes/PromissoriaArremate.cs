@@ -21,7 +21,7 @@ namespace PrinoZo.Impressoes
             _festaLeilao = FestaLeilao;
             _impressora = Impressora;
             // Logotipo may be null, in which case the note is printed without the top image.
-            _imagemTopo = FestaLeilao.Festa.Logotipo ?? null;
+            _imagemTopo = FestaLeilao.Festa.Logotipo;
         }
 
         public void Imprimir(short copias = 1)
@@ -86,8 +86,7 @@ namespace PrinoZo.Impressoes
             // Descrição
             var doadoPara = _festaLeilao.DoadoPara != null ? _festaLeilao.DoadoPara.Nome : _festaLeilao.Arrematador.Nome;
 
-            string textoDoadaParaLinha = $"Doado para/Entrega: {doadoPara}";
-            DesenharTexto(textoDoadaParaLinha, fonteCorpo);
+            DesenharTexto($"Doado para/Entrega: {doadoPara}", fonteCorpo);
             linhaY += 10;
 
             if (!string.IsNullOrWhiteSpace(_festaLeilao.Descricao))
