@@ -197,13 +197,13 @@ public class RelatorioLeilaoPrinter : IDisposable
 
         // Cabeçalhos das colunas
         float xCol = x;
-        float sqCol = xCol + colWidths[0];
-        float prendaCol = sqCol + colWidths[1];
+        float seqCol = xCol + colWidths[0];
+        float prendaCol = seqCol + colWidths[1];
         float valorCol = prendaCol + colWidths[2];
         float pgtoCol = valorCol + colWidths[3];
 
         g.DrawString("ARREMATADOR", _fontTitulo, Brushes.Black, new RectangleF(xCol, y, colWidths[0], 20));
-        g.DrawString("SEQ.", _fontTitulo, Brushes.Black, new RectangleF(sqCol, y, colWidths[1], 20));
+        g.DrawString("SEQ.", _fontTitulo, Brushes.Black, new RectangleF(seqCol, y, colWidths[1], 20));
         g.DrawString("PRENDA", _fontTitulo, Brushes.Black, new RectangleF(prendaCol, y, colWidths[2], 20));
         g.DrawString("VALOR", _fontTitulo, Brushes.Black, new RectangleF(valorCol, y, colWidths[3], 20),
             centro);
@@ -258,7 +258,7 @@ public class RelatorioLeilaoPrinter : IDisposable
 
             // Desenha as colunas
             g.DrawString(arrematador, _fontTexto, Brushes.Black, new RectangleF(xCol, y, colWidths[0], rowHeight));
-            g.DrawString(seq, _fontTexto, Brushes.Black, new RectangleF(sqCol, y, colWidths[1], rowHeight));
+            g.DrawString(seq, _fontTexto, Brushes.Black, new RectangleF(seqCol, y, colWidths[1], rowHeight));
             g.DrawString(prenda, _fontTexto, Brushes.Black, new RectangleF(prendaCol, y, colWidths[2], rowHeight));
             g.DrawString(valorStr, _fontTexto, Brushes.Black, new RectangleF(valorCol, y, colWidths[3], rowHeight),
                 centro);
