@@ -801,13 +801,13 @@ public class LeiloesRealizadosViewModel : ViewModelBase
             .Distinct(StringComparer.CurrentCultureIgnoreCase)
             .OrderBy(lote => lote);
 
-        var textoFiltrado = string.IsNullOrWhiteSpace(LoteFiltroTexto)
+        var lotesFiltrados = string.IsNullOrWhiteSpace(LoteFiltroTexto)
             ? lotes
             : lotes.Where(lote => lote.Contains(
                 LoteFiltroTexto.Trim(),
                 StringComparison.CurrentCultureIgnoreCase));
 
-        LotesFiltradas = new ObservableCollection<string>(textoFiltrado);
+        LotesFiltradas = new ObservableCollection<string>(lotesFiltrados);
     }
 
     private static IEnumerable<OpcaoFiltroLeilao> FiltrarPorTexto(
