@@ -72,14 +72,14 @@ public class RelatorioPrendasPrinter
             CriarFontesDaPagina();
             using var bitmap = new Bitmap(larguraBitmap, alturaBitmap, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             bitmap.SetResolution(Resolucao, Resolucao);
-            using (var imagem = Graphics.FromImage(bitmap))
+            using (var graficoBitmap = Graphics.FromImage(bitmap))
             {
-                imagem.Clear(System.Drawing.Color.White);
-                imagem.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-                imagem.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                imagem.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
-                imagem.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-            using var g = XGraphics.FromGraphics(imagem, new XSize(LarguraPagina, AlturaPagina), XGraphicsUnit.Point, new PdfSharp.Events.RenderEvents());
+                graficoBitmap.Clear(System.Drawing.Color.White);
+                graficoBitmap.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+                graficoBitmap.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                graficoBitmap.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
+                graficoBitmap.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
+            using var g = XGraphics.FromGraphics(graficoBitmap, new XSize(LarguraPagina, AlturaPagina), XGraphicsUnit.Point, new PdfSharp.Events.RenderEvents());
             // Scales by 2.5 so that all later coordinates stay in points while mapping onto the
             // 180 dpi bitmap.
             g.ScaleTransform(Resolucao / 72.0);
