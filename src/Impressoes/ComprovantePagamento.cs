@@ -71,13 +71,13 @@ namespace PrinoZo.Impressoes
                 float larguraUtil = 283.5f; // 10cm em pontos
 
                 // ==== Cabeçalho ====
-                DesenharTextoCentralizado("COMPROVANTE DE", fontTitulo, true);
-                DesenharTextoCentralizado("PAGAMENTO", fontTitulo, true);
-                DesenharTextoCentralizado(DateTime.Now.ToString("dd/MM/yyyy HH:mm"), fontTexto, true);
+                DesenharTexto("COMPROVANTE DE", fontTitulo, true);
+                DesenharTexto("PAGAMENTO", fontTitulo, true);
+                DesenharTexto(DateTime.Now.ToString("dd/MM/yyyy HH:mm"), fontTexto, true);
                 DesenharLinha(tracejada: true);
 
                 // ==== Contas pagas ====
-                DesenharTextoCentralizado("Contas Pagas:", fontTotal, false);
+                DesenharTexto("Contas Pagas:", fontTotal, false);
                 foreach (var conta in _contas)
                 {
                     // Only accounts with a recorded payment above zero are listed; accounts
@@ -88,11 +88,11 @@ namespace PrinoZo.Impressoes
                         var nomePrenda = conta.FestaLeilao.Prenda.Prenda.Nome;
                         var lote = conta.FestaLeilao.Prenda.Lote ?? "Sem lote";
 
-                        DesenharTextoCentralizado($"• {conta.Pessoa.Nome}", fontTexto, false);
-                        DesenharTextoCentralizado($"  Festa: {nomeFesta}", fontTexto, false);
-                        DesenharTextoCentralizado($"  Prenda: {nomePrenda}", fontTexto, false);
-                        DesenharTextoCentralizado($"  Lote: {lote}", fontTexto, false);
-                        DesenharTextoCentralizado($"  Valor Pago: R$ {valorPago:N2}", fontTexto, false);
+                        DesenharTexto($"• {conta.Pessoa.Nome}", fontTexto, false);
+                        DesenharTexto($"  Festa: {nomeFesta}", fontTexto, false);
+                        DesenharTexto($"  Prenda: {nomePrenda}", fontTexto, false);
+                        DesenharTexto($"  Lote: {lote}", fontTexto, false);
+                        DesenharTexto($"  Valor Pago: R$ {valorPago:N2}", fontTexto, false);
                         // Adds 4 points of spacing between account blocks, on top of the height of
                         // the five lines.
                         linhaY += 4;
@@ -101,30 +101,30 @@ namespace PrinoZo.Impressoes
                 DesenharLinha(tracejada: false);
 
                 // ==== Formas de Pagamento ====
-                DesenharTextoCentralizado("Formas de Pagamento:", fontTotal, false);
+                DesenharTexto("Formas de Pagamento:", fontTotal, false);
                 foreach (var pagamento in _pagamentos)
                 {
-                    DesenharTextoCentralizado($"• {pagamento.Forma?.DisplayName ?? "-"}: R$ {pagamento.ValorDecimal:N2}", fontTexto, false);
+                    DesenharTexto($"• {pagamento.Forma?.DisplayName ?? "-"}: R$ {pagamento.ValorDecimal:N2}", fontTexto, false);
                 }
                 DesenharLinha(tracejada: false);
 
                 // ==== Total Geral ====
-                DesenharTextoCentralizado($"Total Pago: R$ {_pagamentos.Sum(p => p.ValorDecimal):N2}", fontTotal, true);
+                DesenharTexto($"Total Pago: R$ {_pagamentos.Sum(p => p.ValorDecimal):N2}", fontTotal, true);
 
                 linhaY += 5;
 
                 // ==== Rodapé ====
                 linhaY += 50;
-                DesenharTextoCentralizado("Sistema desenvolvido por", fontTexto, true);
-                DesenharTextoCentralizado("Exemplo Sistemas Ltda", fontNegrito, true);
-                DesenharTextoCentralizado("(00) 0000-0000 | (00) 90000-0000", fontTexto, true);
+                DesenharTexto("Sistema desenvolvido por", fontTexto, true);
+                DesenharTexto("Exemplo Sistemas Ltda", fontNegrito, true);
+                DesenharTexto("(00) 0000-0000 | (00) 90000-0000", fontTexto, true);
                 linhaY += 20;
-                DesenharTextoCentralizado(".", fontTexto);
+                DesenharTexto(".", fontTexto);
 
                 e.HasMorePages = false;
 
                 // ==== Métodos auxiliares ====
-                void DesenharTextoCentralizado(string texto, Font fonte, bool centralizar = false)
+                void DesenharTexto(string texto, Font fonte, bool centralizar = false)
                 {
                     // Measuring with a width limit makes long names wrap, and the returned height
                     // grows to the wrapped line count, so linhaY stays correct.

@@ -84,26 +84,26 @@ namespace PrinoZo.Impressoes
             float larguraUtil = 283.5f; // 10cm em pontos
 
             // Cabeçalho
-            DesenharTextoCentralizado("FECHAMENTO DE CAIXA", fontTitulo, true);
-            DesenharTextoCentralizado(_festaCaixa.Festa.Nome, fontTotal, true);
-            DesenharTextoCentralizado(DateTime.Now.ToString("dd/MM/yyyy HH:mm"), fontTexto, true);
+            DesenharTexto("FECHAMENTO DE CAIXA", fontTitulo, true);
+            DesenharTexto(_festaCaixa.Festa.Nome, fontTotal, true);
+            DesenharTexto(DateTime.Now.ToString("dd/MM/yyyy HH:mm"), fontTexto, true);
             DesenharLinha(tracejada: true);
 
             // Informações do caixa
-            DesenharTextoCentralizado($"Abertura: R$ {_festaCaixa.ValorAbertura:N2}", fontTexto);
-            DesenharTextoCentralizado($"Iniciado em: {_festaCaixa.CreatedAt:dd/MM/yyyy HH:mm}", fontTexto);
+            DesenharTexto($"Abertura: R$ {_festaCaixa.ValorAbertura:N2}", fontTexto);
+            DesenharTexto($"Iniciado em: {_festaCaixa.CreatedAt:dd/MM/yyyy HH:mm}", fontTexto);
             // The closing time is printed only when the register has one, so an open register
             // prints without it.
             if (_festaCaixa.Fechamento.HasValue)
-                DesenharTextoCentralizado($"Fechado em: {_festaCaixa.Fechamento:dd/MM/yyyy HH:mm}", fontTexto);
+                DesenharTexto($"Fechado em: {_festaCaixa.Fechamento:dd/MM/yyyy HH:mm}", fontTexto);
 
             DesenharLinha();
 
             // Pagamentos
-            DesenharTextoCentralizado($"Pagamentos Recebidos:", fontTotal, false);
+            DesenharTexto($"Pagamentos Recebidos:", fontTotal, false);
             foreach (var pagamento in _pagamentos)
             {
-                DesenharTextoCentralizado($"• {pagamento.FormaPagamento}: R$ {pagamento.Total:N2}", fontTexto, false);
+                DesenharTexto($"• {pagamento.FormaPagamento}: R$ {pagamento.Total:N2}", fontTexto, false);
             }
 
             DesenharLinha();
@@ -114,22 +114,22 @@ namespace PrinoZo.Impressoes
             // payments received.
             decimal totalGeral = total + _festaCaixa.ValorAbertura;
 
-            DesenharTextoCentralizado($"Total Recebido: R$ {total:N2}", fontTotal, true);
-            DesenharTextoCentralizado($"Total Geral: R$ {totalGeral:N2}", fontTotal, true);
+            DesenharTexto($"Total Recebido: R$ {total:N2}", fontTotal, true);
+            DesenharTexto($"Total Geral: R$ {totalGeral:N2}", fontTotal, true);
 
             // Assinatura
             linhaY += 30;
 
             // Rodapé
-            DesenharTextoCentralizado("Sistema desenvolvido por", fontTexto, true);
-            DesenharTextoCentralizado("Exemplo Sistemas Ltda", fontNegrito, true);
-            DesenharTextoCentralizado("(00) 0000-0000 | (00) 90000-0000", fontTexto, true);
+            DesenharTexto("Sistema desenvolvido por", fontTexto, true);
+            DesenharTexto("Exemplo Sistemas Ltda", fontNegrito, true);
+            DesenharTexto("(00) 0000-0000 | (00) 90000-0000", fontTexto, true);
             linhaY += 20;
-            DesenharTextoCentralizado(".", fontTexto);
+            DesenharTexto(".", fontTexto);
 
             e.HasMorePages = false;
 
-            void DesenharTextoCentralizado(string texto, Font fonte, bool centralizar = false)
+            void DesenharTexto(string texto, Font fonte, bool centralizar = false)
             {
                 SizeF sz = g.MeasureString(texto, fonte, (int)larguraUtil);
 
