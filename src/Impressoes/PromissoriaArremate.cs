@@ -21,7 +21,7 @@ namespace PrinoZo.Impressoes
             _festaLeilao = FestaLeilao;
             _impressora = Impressora;
             // Logotipo may be null, in which case the note is printed without the top image.
-            _imagemTopo = FestaLeilao.Festa.Logotipo ?? null;
+            _imagemTopo = FestaLeilao.Festa.Logotipo;
         }
 
         public void Imprimir(short copias = 1)
@@ -86,8 +86,7 @@ namespace PrinoZo.Impressoes
             // Descrição
             var doadoPara = _festaLeilao.DoadoPara != null ? _festaLeilao.DoadoPara.Nome : _festaLeilao.Arrematador.Nome;
 
-            string textoDoadaParaLinha = $"Doado para/Entrega: {doadoPara}";
-            DesenharTexto(textoDoadaParaLinha, fonteCorpo);
+            DesenharTexto($"Doado para/Entrega: {doadoPara}", fonteCorpo);
             linhaY += 10;
 
             if (!string.IsNullOrWhiteSpace(_festaLeilao.Descricao))
@@ -184,11 +183,11 @@ namespace PrinoZo.Impressoes
                 float larguraMetade = largura / 2 - 10;
 
                 // Medir alturas reais dos textos
-                var larguraEsquerda = g.MeasureString(textoEsquerda, fonte, (int)larguraMetade).Height;
-                var larguraDireita = g.MeasureString(textoDireita, fonte, (int)larguraMetade).Height;
+                var alturaEsquerda = g.MeasureString(textoEsquerda, fonte, (int)larguraMetade).Height;
+                var alturaDireita = g.MeasureString(textoDireita, fonte, (int)larguraMetade).Height;
 
                 // Desenhar usando a maior altura das duas metades
-                float alturaMaxima = Math.Max(larguraEsquerda, larguraDireita);
+                float alturaMaxima = Math.Max(alturaEsquerda, alturaDireita);
 
                 RectangleF areaEsquerda = new RectangleF(
                     margemX,
