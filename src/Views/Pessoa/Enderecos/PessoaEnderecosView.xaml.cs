@@ -46,7 +46,7 @@ public partial class PessoaEnderecosView : Window
         }
     }
 
-    private void PessoasListView_SizeChanged(object sender, SizeChangedEventArgs e)
+    private void EnderecosListView_SizeChanged(object sender, SizeChangedEventArgs e)
     {
         var listView = (ListView)sender;
         var gridView = (GridView)listView.View;
@@ -71,7 +71,7 @@ public partial class PessoaEnderecosView : Window
     /// <summary>
     /// Double-clicking an address with no row selected does nothing.
     /// </summary>
-    private void PessoasListView_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    private void EnderecosListView_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
         var listView = sender as ListView;
         if (listView != null)

@@ -47,7 +47,7 @@ namespace PrinoZo.Views.Pessoa.Telefones
             };
         }
 
-        private void PessoasListView_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void TelefonesListView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             var listView = (ListView)sender;
             var gridView = (GridView)listView.View;
@@ -67,7 +67,7 @@ namespace PrinoZo.Views.Pessoa.Telefones
             gridView.Columns[2].Width = 100;
         }
 
-        private void PessoasListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void TelefonesListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var listView = sender as ListView;
             if (listView != null && listView.SelectedItem is PessoaTelefoneEditavel Registro)

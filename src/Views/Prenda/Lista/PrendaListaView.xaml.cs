@@ -95,7 +95,7 @@ namespace PrinoZo.Views.Prenda.Lista
             }
         }
 
-        private void PessoasListView_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void PrendasListView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             var listView = (System.Windows.Controls.ListView)sender;
             var gridView = (GridView)listView.View;
