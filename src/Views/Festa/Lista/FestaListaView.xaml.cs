@@ -90,14 +90,14 @@ namespace PrinoZo.Views.Festa.Lista
             // The scrollbar width is always reserved so that the columns keep their widths when a
             // scrollbar appears.
             double totalWidth = listView.ActualWidth - SystemParameters.VerticalScrollBarWidth;
-            double titleWidth = 0.5;
-            double cptWidth = 0.3;
-            double codCPTWidth = 0.2;
+            double colNome = 0.5;
+            double colLocal = 0.3;
+            double colCidade = 0.2;
             // Two 200-wide columns come off first and the rest is split 50/30/20: with 900 usable,
             // 250, 150 and 100.
-            grid.Columns[0].Width = (totalWidth - 400) * titleWidth;
-            grid.Columns[1].Width = (totalWidth - 400) * cptWidth;
-            grid.Columns[2].Width = (totalWidth - 400) * codCPTWidth;
+            grid.Columns[0].Width = (totalWidth - 400) * colNome;
+            grid.Columns[1].Width = (totalWidth - 400) * colLocal;
+            grid.Columns[2].Width = (totalWidth - 400) * colCidade;
             grid.Columns[3].Width = 200;
             grid.Columns[4].Width = 200;
         }

@@ -61,12 +61,12 @@ namespace PrinoZo.Views.Festa.PrendasSeparadas
             // The scrollbar width is always reserved so that columns keep their widths when a
             // scrollbar appears.
             double totalWidth = listView.ActualWidth - SystemParameters.VerticalScrollBarWidth;
-            double selectWidth = 0.8;
-            double titleWidth = 0.2;
+            double colPrenda = 0.8;
+            double colLote = 0.2;
             // The 100-wide delete column comes off first and the rest is split 80/20: with 700
             // usable, Prenda gets 480 and Lote 120.
-            grid.Columns[0].Width = (totalWidth - 100) * selectWidth;
-            grid.Columns[1].Width = (totalWidth - 100) * titleWidth;
+            grid.Columns[0].Width = (totalWidth - 100) * colPrenda;
+            grid.Columns[1].Width = (totalWidth - 100) * colLote;
             grid.Columns[2].Width = 100;
         }
 

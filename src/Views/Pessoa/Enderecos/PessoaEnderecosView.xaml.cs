@@ -56,15 +56,15 @@ public partial class PessoaEnderecosView : Window
 
         // definindo proporções
         double colNome = 0.25;
-        double colEmail = 0.60;
-        double colTelefone = 0.15;
+        double colEndereco = 0.60;
+        double colCidade = 0.15;
 
 
         // Width split: the last column fixed at 100 and the rest 25/60/15; at 617 wide with a 17
         // scrollbar that is 125, 300 and 75.
         gridView.Columns[0].Width = (totalWidth - 100) * colNome;
-        gridView.Columns[1].Width = (totalWidth - 100) * colEmail;
-        gridView.Columns[2].Width = (totalWidth - 100) * colTelefone;
+        gridView.Columns[1].Width = (totalWidth - 100) * colEndereco;
+        gridView.Columns[2].Width = (totalWidth - 100) * colCidade;
         gridView.Columns[3].Width = 100;
     }
 
