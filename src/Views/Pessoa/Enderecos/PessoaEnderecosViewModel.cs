@@ -100,18 +100,18 @@ public class PessoaEnderecosViewModel : ViewModelBase
             }
 
             // Converte os dados do banco para o modelo editável da UI
-            foreach (var tel in lista)
+            foreach (var endereco in lista)
             {
                 Resultados.Add(new PessoaEnderecoEditavel
                 {
-                    Id = tel.Id,
-                    PessoaId = tel.PessoaId,
-                    Nome = tel.Nome,
-                    Endereco = tel.Endereco,
-                    Cidade = tel.Cidade,
-                    Pessoa = tel.Pessoa,
-                    CreatedAt = tel.CreatedAt,
-                    CreatedBy = tel.CreatedBy,
+                    Id = endereco.Id,
+                    PessoaId = endereco.PessoaId,
+                    Nome = endereco.Nome,
+                    Endereco = endereco.Endereco,
+                    Cidade = endereco.Cidade,
+                    Pessoa = endereco.Pessoa,
+                    CreatedAt = endereco.CreatedAt,
+                    CreatedBy = endereco.CreatedBy,
                     EmEdicao = false
                 });
             }

@@ -101,7 +101,7 @@ namespace PrinoZo.Views.Pessoa.Telefones
 
 
                 // The second value is the row count; the page count is worked out from it below.
-                var (itens, paginaAtual) = await _pessoaTelefoneRepository.ListarTodosAsync(PaginaAtual, 50,
+                var (itens, total) = await _pessoaTelefoneRepository.ListarTodosAsync(PaginaAtual, 50,
                     query =>
                     {
                         if (_pessoa != null)
@@ -113,7 +113,7 @@ namespace PrinoZo.Views.Pessoa.Telefones
 
 
 
-                TotalPaginas = Math.Max(1, (int)Math.Ceiling(paginaAtual / 50.0));
+                TotalPaginas = Math.Max(1, (int)Math.Ceiling(total / 50.0));
                 // Keeps the current page in range when rows were removed, for example after
                 // deleting the last phone on the last page, and reads that page instead.
                 if (PaginaAtual > TotalPaginas)

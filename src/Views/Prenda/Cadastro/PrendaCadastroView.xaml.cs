@@ -17,9 +17,9 @@ namespace PrinoZo.Views.Prenda.Cadastro
 
             // Saving closes the dialog with a true DialogResult and puts the saved item in
             // Resultado for the opener to read.
-            viewModel.PrendaSalva += pessoa =>
+            viewModel.PrendaSalva += prenda =>
             {
-                Resultado = pessoa;
+                Resultado = prenda;
                 DialogResult = true;
                 Close();
             };

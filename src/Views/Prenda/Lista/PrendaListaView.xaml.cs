@@ -211,7 +211,7 @@ namespace PrinoZo.Views.Prenda.Lista
 
                 Resultados.Clear();
                 // Pages of 50, filtered by a LIKE on the name and by type, sorted by name.
-                var (pessoas, totalPaginas) = await _prendaRepository.ListarTodosAsync(PaginaAtual, 50, query =>
+                var (prendas, total) = await _prendaRepository.ListarTodosAsync(PaginaAtual, 50, query =>
                 {
                     if (!string.IsNullOrWhiteSpace(FiltroNome))
                     {
@@ -225,7 +225,7 @@ namespace PrinoZo.Views.Prenda.Lista
                     return query.OrderBy(p => p.Nome);
                 });
 
-                TotalPaginas = Math.Max(1, (int)Math.Ceiling(totalPaginas / 50.0));
+                TotalPaginas = Math.Max(1, (int)Math.Ceiling(total / 50.0));
                 // Moves the page back when deleting or filtering leaves fewer pages than before, and
                 // reads that page instead.
                 if (PaginaAtual > TotalPaginas)
@@ -235,7 +235,7 @@ namespace PrinoZo.Views.Prenda.Lista
                     return;
                 }
 
-                foreach (var p in pessoas)
+                foreach (var p in prendas)
                     Resultados.Add(p);
             }
             catch (Exception ex)
