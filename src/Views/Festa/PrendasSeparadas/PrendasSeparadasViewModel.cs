@@ -176,10 +176,8 @@ namespace PrinoZo.Views.Festa.PrendasSeparadas
         {
             try
             {
-                if (param is not FestaPrendaSeparada)
+                if (param is not FestaPrendaSeparada Entity)
                     return;
-
-                FestaPrendaSeparada Entity = (FestaPrendaSeparada)param;
 
                 var result = MessageBox.Show(
                     $"Tem certeza que deseja excluir o lote '{Entity.Lote}'?",

@@ -542,7 +542,7 @@ namespace PrinoZo.Views._Pages.Leilao
                 await _contaReceberRepository.AdicionarAsync(new()
                 {
                     Id = Guid.NewGuid(),
-                    PessoaId = (Guid)arrematador.Id!,
+                    PessoaId = arrematador.Id,
                     Pessoa = arrematador,
                     FestaLeilaoId = FestaLeilaoItem.Id,
                     FestaLeilao = FestaLeilaoItem,
@@ -609,7 +609,7 @@ namespace PrinoZo.Views._Pages.Leilao
                 {
                     // The picker's list has no phones; the receipts print the bidder's phone.
                     Arrematador = await _pessoaRepository.BuscarPorIdAsync(pessoaSelecionada.Id) ?? pessoaSelecionada;
-                    NomeArrematador = ((Models.Pessoa)resultado).Nome;
+                    NomeArrematador = pessoaSelecionada.Nome;
                     OnPropertyChanged(nameof(NomeArrematador));
                     OnPropertyChanged(nameof(Arrematador));
 
@@ -640,8 +640,8 @@ namespace PrinoZo.Views._Pages.Leilao
 
                 if (resultado is Models.Pessoa pessoaSelecionada)
                 {
-                    DoacaoPessoa = (Models.Pessoa)resultado;
-                    NomeDoacaoPessoa = ((Models.Pessoa)resultado).Nome;
+                    DoacaoPessoa = pessoaSelecionada;
+                    NomeDoacaoPessoa = pessoaSelecionada.Nome;
                     OnPropertyChanged(nameof(NomeDoacaoPessoa));
                     OnPropertyChanged(nameof(DoacaoPessoa));
                 }
@@ -670,8 +670,8 @@ namespace PrinoZo.Views._Pages.Leilao
 
                 if (resultado is Models.Pessoa pessoaSelecionada)
                 {
-                    DoadoPor = (Models.Pessoa)resultado;
-                    NomeDoadoPor = ((Models.Pessoa)resultado).Nome;
+                    DoadoPor = pessoaSelecionada;
+                    NomeDoadoPor = pessoaSelecionada.Nome;
                     OnPropertyChanged(nameof(NomeDoadoPor));
                     OnPropertyChanged(nameof(DoadoPor));
                 }
