@@ -22,12 +22,10 @@ public class DialogValorViewModel : ViewModelBase
 
                 if (value is not null)
                 {
-                    var txt = value;
-
                     // The text is parsed as pt-BR, so "1.234,56" gives 1234.56. On a failed parse,
                     // ValorDecimal keeps the last valid value while the text shows what was typed.
                     if (decimal.TryParse(
-                            txt,
+                            value,
                             NumberStyles.Any,
                             new CultureInfo("pt-BR"),
                             out decimal valor))

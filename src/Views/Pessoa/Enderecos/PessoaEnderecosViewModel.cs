@@ -91,8 +91,7 @@ public class PessoaEnderecosViewModel : ViewModelBase
             });
 
             var lista = response.Items; // DESCONSTRUINDO O OBJETO DE RETORNO (Item1 e Item2)
-            var total = response.TotalPaginas;
-            TotalPaginas = total;
+            TotalPaginas = response.TotalPaginas;
 
             if (PaginaAtual > TotalPaginas)
             {

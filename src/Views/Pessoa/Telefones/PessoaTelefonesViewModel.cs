@@ -109,8 +109,6 @@ namespace PrinoZo.Views.Pessoa.Telefones
                         return query.OrderBy(p => p.Descricao);
                     });
 
-                var Registros = itens;
-
 
 
                 TotalPaginas = Math.Max(1, (int)Math.Ceiling(total / 50.0));
@@ -123,7 +121,7 @@ namespace PrinoZo.Views.Pessoa.Telefones
                     return;
                 }
 
-                foreach (var Registro in Registros)
+                foreach (var Registro in itens)
                 {
                     Resultados.Add(new PessoaTelefoneEditavel
                     {

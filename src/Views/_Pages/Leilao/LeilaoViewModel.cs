@@ -107,8 +107,7 @@ namespace PrinoZo.Views._Pages.Leilao
 
                     if (value != null)
                     {
-                        var text = value.ToString();
-                        if (decimal.TryParse(text, NumberStyles.Any, new CultureInfo("pt-BR"), out var resultDecimal))
+                        if (decimal.TryParse(value, NumberStyles.Any, new CultureInfo("pt-BR"), out var resultDecimal))
                         {
                             ValorArrematadoDecimal = resultDecimal;
                         }
