@@ -356,7 +356,7 @@ public class ContasPagasViewModel : ViewModelBase
         }
         catch (Exception e)
         {
-            Serilog.Log.Error(e, $"CarregarRecimentosAsyncCommand: {nameof(ContasPagasViewModel)}");
+            Serilog.Log.Error(e, $"CarregarRecebimentosAsyncCommand: {nameof(ContasPagasViewModel)}");
         }
         finally
         {

@@ -240,7 +240,7 @@ namespace PrinoZo.Views.Prenda.Lista
             }
             catch (Exception ex)
             {
-                Log.Error(ex, "BuscarCommand: PessoaListaViewModel");
+                Log.Error(ex, "BuscarCommand: PrendaListaViewModel");
             }
             finally
             {

@@ -455,7 +455,7 @@ namespace PrinoZo.Views._Pages.Leilao
             }
             catch (Exception ex)
             {
-                Log.Error(ex, "ReleiloarCommand: LeilaoViewModel");
+                Log.Error(ex, "GuardarCommand: LeilaoViewModel");
             }
             finally
             {
