@@ -97,7 +97,7 @@ public class EntregaGadoViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            Log.Error(ex, "SelecionarDoadoPorCommand: LeilaoViewModel");
+            Log.Error(ex, "SelecionarFestaCommand: EntregaGadoViewModel");
         }
     }
 
